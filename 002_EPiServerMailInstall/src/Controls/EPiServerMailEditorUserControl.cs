@@ -1,0 +1,516 @@
+using System;
+using System.ComponentModel;
+using System.Data.SqlClient;
+using System.Drawing;
+using System.Windows.Forms;
+using EPiServer.Install.UI;
+using EPiServer.Mail.Install.Properties;
+
+namespace EPiServer.Mail.Install.Controls
+{
+    /// <summary>
+    /// Wizard page that collects the outgoing mail server, its sign-in method, the site address and
+    /// the sender addresses, and checks them when the wizard validates a step.
+    /// </summary>
+    public class EPiServerMailEditorUserControl : UserControl
+    {
+        private string _smtpServerAuthMode;
+        private System.ComponentModel.IContainer components;
+        private System.Windows.Forms.GroupBox InstallerLoginGroupBox;
+        private System.Windows.Forms.GroupBox SQLServerGroupBox;
+        private System.Windows.Forms.TextBox MailServerPasswordTextBox;
+        private System.Windows.Forms.Label MailServerPasswordLabel;
+        private System.Windows.Forms.Label MailServerAccountLabel;
+        private System.Windows.Forms.RadioButton MailServerNoneRadioButton;
+        private System.Windows.Forms.RadioButton MailServerAuthLoginRadioButton;
+        private System.Windows.Forms.ErrorProvider ErrorProvider;
+        private System.Windows.Forms.Label SQLServerPortLabel;
+        private System.Windows.Forms.TextBox MailServerPortTextBox;
+        private System.Windows.Forms.TextBox MailServerAccountTextBox;
+        private System.Windows.Forms.RadioButton MailServerCramMD5Button;
+        private System.Windows.Forms.Label MailServerAddressLabel;
+        private System.Windows.Forms.TextBox MailServerAddressTextBox;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.TextBox WebSiteUrlTextBox;
+        private System.Windows.Forms.GroupBox groupBox1;
+        private System.Windows.Forms.Label label6;
+        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.TextBox MailingFromNameTextBox;
+        private System.Windows.Forms.TextBox MailingFromEmailTextBox;
+        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.TextBox EditorFromAddressTextBox;
+
+        public string SmtpServerAddress
+        {
+            get { return MailServerAddressTextBox.Text; }
+        }
+
+        public string SmtpServerPort
+        {
+            get { return MailServerPortTextBox.Text; }
+        }
+
+        /// <summary>
+        /// Holds one of "None", "AuthLogin" or "CramMD5", matching whichever sign-in radio button
+        /// was last checked.
+        /// </summary>
+        public string SmtpServerAuthMode
+        {
+            get { return _smtpServerAuthMode; }
+        }
+
+        public string SmtpAccount
+        {
+            get { return MailServerAccountTextBox.Text; }
+        }
+
+
+        /// <summary>
+        /// These return the typed text even while "None" is checked and the fields are disabled.
+        /// </summary>
+        public string SmtpPassword
+        {
+            get { return MailServerPasswordTextBox.Text; }
+        }
+
+        public string WebSiteUrl
+        {
+            get { return WebSiteUrlTextBox.Text; }
+        }
+
+
+   
+        public string MailFromAddress
+        {
+            get { return EditorFromAddressTextBox.Text; }
+        }
+
+
+        public string DefaultFromAddress
+        {
+            get { return MailingFromEmailTextBox.Text; }
+        }
+
+
+        public string DefaultFromName
+        {
+            get { return MailingFromNameTextBox.Text; }
+        }
+
+
+
+        
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EPiServerMailEditorUserControl"/> class.
+        /// </summary>
+        public EPiServerMailEditorUserControl(WizardBase wizard)
+        {
+            InitializeComponent();
+            wizard.ValidatingStep += Wizard_ValidatingStep;
+            // The designer sets the None button's Checked before its handler is attached, so no
+            // CheckedChanged fires for it at start-up and the mode has to be set here.
+            _smtpServerAuthMode = "None";
+
+        }
+
+        private void MailServerAuthLoginRadioButton_CheckedChanged(object sender, EventArgs e)
+        {
+            // Runs on every check change so the account and password fields follow the None
+            // button.
+            SetAccountFieldsEnabledState();
+            if (MailServerAuthLoginRadioButton.Enabled)
+            {
+                _smtpServerAuthMode = "AuthLogin";
+            }
+        }
+
+        private void MailServerCramMD5Button_CheckedChanged(object sender, EventArgs e)
+        {
+            SetAccountFieldsEnabledState();
+            if (MailServerCramMD5Button.Enabled)
+            {
+                _smtpServerAuthMode = "CramMD5";
+            }
+        }
+
+        private void MailServerNoneRadioButton_CheckedChanged(object sender, EventArgs e)
+        {
+            SetAccountFieldsEnabledState();
+            if (MailServerNoneRadioButton.Enabled)
+            {
+                _smtpServerAuthMode = "None";
+            }
+        }
+
+        private void Wizard_ValidatingStep(object sender, StepValidationEventArgs e)
+        {
+
+            // The handler is attached to the wizard, so it fires for every page and must ignore
+            // the others.
+            if (this!=e.CurrentPage) return;
+
+            // Each attempt begins with no markers, and every failing check below adds its own.
+            ErrorProvider.Clear();
+
+          
+            // Empty text also fails the hostname pattern below, and that later SetError replaces
+            // this message.
+            if (MailServerAddressTextBox.Text.Length < 1)
+            {
+                ErrorProvider.SetError(MailServerAddressTextBox, Properties.Resources.ValueRequired);
+                e.Error = true;
+            }
+            // Accepts dot-separated labels of word characters and hyphens, with an optional
+            // trailing dot. For example "mail.example.org" and "mail." match, while "mail server"
+            // and "host:25" do not.
+            System.Text.RegularExpressions.Regex premissiveHostname = new System.Text.RegularExpressions.Regex(@"^((?:[\w\-]+\.)*[\w\-]+\.?)$");
+
+            // The literal "smtp.example.com" is refused even though it matches the pattern.
+            if (!premissiveHostname.IsMatch(MailServerAddressTextBox.Text) || (MailServerAddressTextBox.Text.Equals("smtp.example.com")))
+            {
+                ErrorProvider.SetError(MailServerAddressTextBox, Properties.Resources.InvalidMailServer);
+                e.Error = true;
+            }
+
+            if (MailServerPortTextBox.Text.Length < 1)
+            {
+                ErrorProvider.SetError(MailServerPortTextBox, Properties.Resources.ValueRequired);
+                e.Error = true;
+            }
+
+            int portNumber;
+            int.TryParse(MailServerPortTextBox.Text, out portNumber);
+
+            // Only numbers outside 0 to 65535 are flagged here; "70000" shows the message with the
+            // text as typed.
+            if (portNumber < 0 || portNumber > 65535)
+            {
+                ErrorProvider.SetError(MailServerPortTextBox, string.Format(Properties.Resources.ValueIsNotAValidPortNumber, MailServerPortTextBox.Text));
+                e.Error = true;
+            }
+
+            // The site address is only checked for being present, not for its format.
+            if (WebSiteUrlTextBox.Text.Length < 1)
+            {
+                ErrorProvider.SetError(WebSiteUrlTextBox, Properties.Resources.ValueRequired);
+                e.Error = true;
+            }
+
+
+            System.Text.RegularExpressions.Regex emailValidation = new System.Text.RegularExpressions.Regex(@"^[^@\s]+@((?:[\w\-]+\.)*[\w\-]+\.?)$");
+            if (!emailValidation.IsMatch(EditorFromAddressTextBox.Text))
+            {
+                ErrorProvider.SetError(EditorFromAddressTextBox, Properties.Resources.InvalidEmailAddress);
+                e.Error = true;
+            }
+
+          
+            // The sender name is not checked and may be left empty.
+            if (!emailValidation.IsMatch(MailingFromEmailTextBox.Text))
+            {
+                ErrorProvider.SetError(MailingFromEmailTextBox, Properties.Resources.InvalidEmailAddress);
+                e.Error = true;
+            }
+
+
+        }
+
+        private void MailServerAddressTextBox_TextChanged(object sender, EventArgs e)
+        {
+
+        }
+
+        private void SetAccountFieldsEnabledState()
+        {
+          
+            MailServerAccountLabel.Enabled = !MailServerNoneRadioButton.Checked;
+            MailServerAccountTextBox.Enabled = !MailServerNoneRadioButton.Checked;
+            MailServerPasswordLabel.Enabled = !MailServerNoneRadioButton.Checked;
+            MailServerPasswordTextBox.Enabled = !MailServerNoneRadioButton.Checked;
+        }
+
+        private void MailServerAccountLabel_Click(object sender, EventArgs e)
+        {
+
+        }
+
+        private void SmtpUserControl_Load(object sender, EventArgs e)
+        {
+
+        }
+
+        private void InstallerLoginGroupBox_Enter(object sender, EventArgs e)
+        {
+
+        }
+
+        private void label2_Click(object sender, EventArgs e)
+        {
+
+        }
+
+        private void EditorFromAddressTextBox_TextChanged(object sender, EventArgs e)
+        {
+
+        }
+
+        private void MailingFromEmailTextBox_TextChanged(object sender, EventArgs e)
+        {
+
+        }
+
+        private void WebSiteUrlTextBox_TextChanged(object sender, EventArgs e)
+        {
+
+        }
+
+        private void MailingFromNameTextBox_TextChanged(object sender, EventArgs e)
+        {
+
+        }
+
+        private void groupBox1_Enter(object sender, EventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Required method for Designer support - do not modify
+        /// the contents of this method with the code editor.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EPiServerMailEditorUserControl));
+            this.InstallerLoginGroupBox = new System.Windows.Forms.GroupBox();
+            this.label3 = new System.Windows.Forms.Label();
+            this.label2 = new System.Windows.Forms.Label();
+            this.EditorFromAddressTextBox = new System.Windows.Forms.TextBox();
+            this.WebSiteUrlTextBox = new System.Windows.Forms.TextBox();
+            this.MailServerCramMD5Button = new System.Windows.Forms.RadioButton();
+            this.MailServerAccountTextBox = new System.Windows.Forms.TextBox();
+            this.MailServerAuthLoginRadioButton = new System.Windows.Forms.RadioButton();
+            this.MailServerNoneRadioButton = new System.Windows.Forms.RadioButton();
+            this.MailServerPasswordTextBox = new System.Windows.Forms.TextBox();
+            this.MailServerPasswordLabel = new System.Windows.Forms.Label();
+            this.MailServerAccountLabel = new System.Windows.Forms.Label();
+            this.SQLServerGroupBox = new System.Windows.Forms.GroupBox();
+            this.label1 = new System.Windows.Forms.Label();
+            this.MailServerAddressLabel = new System.Windows.Forms.Label();
+            this.MailServerAddressTextBox = new System.Windows.Forms.TextBox();
+            this.SQLServerPortLabel = new System.Windows.Forms.Label();
+            this.MailServerPortTextBox = new System.Windows.Forms.TextBox();
+            this.ErrorProvider = new System.Windows.Forms.ErrorProvider(this.components);
+            this.groupBox1 = new System.Windows.Forms.GroupBox();
+            this.label6 = new System.Windows.Forms.Label();
+            this.label7 = new System.Windows.Forms.Label();
+            this.MailingFromNameTextBox = new System.Windows.Forms.TextBox();
+            this.MailingFromEmailTextBox = new System.Windows.Forms.TextBox();
+            this.InstallerLoginGroupBox.SuspendLayout();
+            this.SQLServerGroupBox.SuspendLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.ErrorProvider)).BeginInit();
+            this.groupBox1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // InstallerLoginGroupBox
+            // 
+            resources.ApplyResources(this.InstallerLoginGroupBox, "InstallerLoginGroupBox");
+            this.InstallerLoginGroupBox.Controls.Add(this.label2);
+            this.InstallerLoginGroupBox.Controls.Add(this.WebSiteUrlTextBox);
+            this.InstallerLoginGroupBox.Name = "InstallerLoginGroupBox";
+            this.InstallerLoginGroupBox.TabStop = false;
+            this.InstallerLoginGroupBox.Enter += new System.EventHandler(this.InstallerLoginGroupBox_Enter);
+            // 
+            // label3
+            // 
+            resources.ApplyResources(this.label3, "label3");
+            this.label3.Name = "label3";
+            // 
+            // label2
+            // 
+            resources.ApplyResources(this.label2, "label2");
+            this.label2.Name = "label2";
+            this.label2.Click += new System.EventHandler(this.label2_Click);
+            // 
+            // EditorFromAddressTextBox
+            // 
+            resources.ApplyResources(this.EditorFromAddressTextBox, "EditorFromAddressTextBox");
+            this.EditorFromAddressTextBox.Name = "EditorFromAddressTextBox";
+            this.EditorFromAddressTextBox.TextChanged += new System.EventHandler(this.EditorFromAddressTextBox_TextChanged);
+            // 
+            // WebSiteUrlTextBox
+            // 
+            resources.ApplyResources(this.WebSiteUrlTextBox, "WebSiteUrlTextBox");
+            this.WebSiteUrlTextBox.Name = "WebSiteUrlTextBox";
+            this.WebSiteUrlTextBox.TextChanged += new System.EventHandler(this.WebSiteUrlTextBox_TextChanged);
+            // 
+            // MailServerCramMD5Button
+            // 
+            resources.ApplyResources(this.MailServerCramMD5Button, "MailServerCramMD5Button");
+            this.MailServerCramMD5Button.Name = "MailServerCramMD5Button";
+            this.MailServerCramMD5Button.TabStop = true;
+            this.MailServerCramMD5Button.UseVisualStyleBackColor = true;
+            this.MailServerCramMD5Button.CheckedChanged += new System.EventHandler(this.MailServerCramMD5Button_CheckedChanged);
+            // 
+            // MailServerAccountTextBox
+            // 
+            resources.ApplyResources(this.MailServerAccountTextBox, "MailServerAccountTextBox");
+            this.MailServerAccountTextBox.Name = "MailServerAccountTextBox";
+            // 
+            // MailServerAuthLoginRadioButton
+            // 
+            resources.ApplyResources(this.MailServerAuthLoginRadioButton, "MailServerAuthLoginRadioButton");
+            this.MailServerAuthLoginRadioButton.Name = "MailServerAuthLoginRadioButton";
+            this.MailServerAuthLoginRadioButton.TabStop = true;
+            this.MailServerAuthLoginRadioButton.UseVisualStyleBackColor = true;
+            this.MailServerAuthLoginRadioButton.CheckedChanged += new System.EventHandler(this.MailServerAuthLoginRadioButton_CheckedChanged);
+            // 
+            // MailServerNoneRadioButton
+            // 
+            resources.ApplyResources(this.MailServerNoneRadioButton, "MailServerNoneRadioButton");
+            this.MailServerNoneRadioButton.Checked = true;
+            this.MailServerNoneRadioButton.Name = "MailServerNoneRadioButton";
+            this.MailServerNoneRadioButton.TabStop = true;
+            this.MailServerNoneRadioButton.UseVisualStyleBackColor = true;
+            this.MailServerNoneRadioButton.CheckedChanged += new System.EventHandler(this.MailServerNoneRadioButton_CheckedChanged);
+            // 
+            // MailServerPasswordTextBox
+            // 
+            resources.ApplyResources(this.MailServerPasswordTextBox, "MailServerPasswordTextBox");
+            this.MailServerPasswordTextBox.Name = "MailServerPasswordTextBox";
+            this.MailServerPasswordTextBox.UseSystemPasswordChar = true;
+            // 
+            // MailServerPasswordLabel
+            // 
+            resources.ApplyResources(this.MailServerPasswordLabel, "MailServerPasswordLabel");
+            this.MailServerPasswordLabel.Name = "MailServerPasswordLabel";
+            // 
+            // MailServerAccountLabel
+            // 
+            resources.ApplyResources(this.MailServerAccountLabel, "MailServerAccountLabel");
+            this.MailServerAccountLabel.Name = "MailServerAccountLabel";
+            this.MailServerAccountLabel.Click += new System.EventHandler(this.MailServerAccountLabel_Click);
+            // 
+            // SQLServerGroupBox
+            // 
+            resources.ApplyResources(this.SQLServerGroupBox, "SQLServerGroupBox");
+            this.SQLServerGroupBox.Controls.Add(this.MailServerNoneRadioButton);
+            this.SQLServerGroupBox.Controls.Add(this.label1);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerAuthLoginRadioButton);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerCramMD5Button);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerAccountTextBox);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerPasswordLabel);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerPasswordTextBox);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerAddressLabel);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerAccountLabel);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerAddressTextBox);
+            this.SQLServerGroupBox.Controls.Add(this.SQLServerPortLabel);
+            this.SQLServerGroupBox.Controls.Add(this.MailServerPortTextBox);
+            this.SQLServerGroupBox.Name = "SQLServerGroupBox";
+            this.SQLServerGroupBox.TabStop = false;
+            // 
+            // label1
+            // 
+            resources.ApplyResources(this.label1, "label1");
+            this.label1.Name = "label1";
+            // 
+            // MailServerAddressLabel
+            // 
+            resources.ApplyResources(this.MailServerAddressLabel, "MailServerAddressLabel");
+            this.MailServerAddressLabel.Name = "MailServerAddressLabel";
+            // 
+            // MailServerAddressTextBox
+            // 
+            resources.ApplyResources(this.MailServerAddressTextBox, "MailServerAddressTextBox");
+            this.MailServerAddressTextBox.Name = "MailServerAddressTextBox";
+            this.MailServerAddressTextBox.TextChanged += new System.EventHandler(this.MailServerAddressTextBox_TextChanged);
+            // 
+            // SQLServerPortLabel
+            // 
+            resources.ApplyResources(this.SQLServerPortLabel, "SQLServerPortLabel");
+            this.SQLServerPortLabel.Name = "SQLServerPortLabel";
+            // 
+            // MailServerPortTextBox
+            // 
+            resources.ApplyResources(this.MailServerPortTextBox, "MailServerPortTextBox");
+            this.MailServerPortTextBox.Name = "MailServerPortTextBox";
+            // 
+            // ErrorProvider
+            // 
+            this.ErrorProvider.ContainerControl = this;
+            // 
+            // groupBox1
+            // 
+            resources.ApplyResources(this.groupBox1, "groupBox1");
+            this.groupBox1.Controls.Add(this.label6);
+            this.groupBox1.Controls.Add(this.label7);
+            this.groupBox1.Controls.Add(this.MailingFromNameTextBox);
+            this.groupBox1.Controls.Add(this.MailingFromEmailTextBox);
+            this.groupBox1.Name = "groupBox1";
+            this.groupBox1.TabStop = false;
+            this.groupBox1.Enter += new System.EventHandler(this.groupBox1_Enter);
+            // 
+            // label6
+            // 
+            resources.ApplyResources(this.label6, "label6");
+            this.label6.Name = "label6";
+            // 
+            // label7
+            // 
+            resources.ApplyResources(this.label7, "label7");
+            this.label7.Name = "label7";
+            // 
+            // MailingFromNameTextBox
+            // 
+            resources.ApplyResources(this.MailingFromNameTextBox, "MailingFromNameTextBox");
+            this.MailingFromNameTextBox.Name = "MailingFromNameTextBox";
+            this.MailingFromNameTextBox.TextChanged += new System.EventHandler(this.MailingFromNameTextBox_TextChanged);
+            // 
+            // MailingFromEmailTextBox
+            // 
+            resources.ApplyResources(this.MailingFromEmailTextBox, "MailingFromEmailTextBox");
+            this.MailingFromEmailTextBox.Name = "MailingFromEmailTextBox";
+            this.MailingFromEmailTextBox.TextChanged += new System.EventHandler(this.MailingFromEmailTextBox_TextChanged);
+            // 
+            // EPiServerMailEditorUserControl
+            // 
+            resources.ApplyResources(this, "$this");
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.Controls.Add(this.label3);
+            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.EditorFromAddressTextBox);
+            this.Controls.Add(this.InstallerLoginGroupBox);
+            this.Controls.Add(this.SQLServerGroupBox);
+            this.Name = "EPiServerMailEditorUserControl";
+            this.Load += new System.EventHandler(this.SmtpUserControl_Load);
+            this.InstallerLoginGroupBox.ResumeLayout(false);
+            this.InstallerLoginGroupBox.PerformLayout();
+            this.SQLServerGroupBox.ResumeLayout(false);
+            this.SQLServerGroupBox.PerformLayout();
+            ((System.ComponentModel.ISupportInitialize)(this.ErrorProvider)).EndInit();
+            this.groupBox1.ResumeLayout(false);
+            this.groupBox1.PerformLayout();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+
+        }
+        #endregion
+
+    }
+}

@@ -1,0 +1,77 @@
+using System;
+using System.Collections.Generic;
+using System.Configuration.Install;
+using System.Windows.Forms;
+using System.Diagnostics;
+
+namespace Setup
+{
+    /// <summary>
+    /// Matches the MessageBox.Show overload that takes text, caption, buttons and icon.
+    /// </summary>
+    public delegate DialogResult ShowMessageDelegate(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon);
+
+    public partial class Splash : Form
+	{
+        private Installer _installer;
+        private bool _enableLogging;
+
+		public Splash(Installer installer, bool enableLogging)
+		{
+            _installer = installer;
+            _enableLogging = enableLogging;
+            InitializeComponent();
+		}
+
+		/// <summary>
+		/// Installation runs on the UI thread here, so the form stays open until every step
+		/// finishes or fails.
+		/// </summary>
+		protected override void OnShown(EventArgs e)
+		{
+            _installer.AfterInstall += (object sender, InstallEventArgs eArgs) =>
+            {
+                statusLabel.Text = "Setup complete";
+                MessageBox.Show("EPiServer CMS has been successfully installed", Constants.messageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            };
+
+            // Each child step shows its ToString text before it starts.
+            foreach (var installer in _installer.Installers)
+            {
+                var currentInstaller = (Installer)installer;
+                currentInstaller.BeforeInstall += (object sender, InstallEventArgs eArgs) =>
+                {
+                    statusLabel.Text = currentInstaller.ToString();
+                    // The message loop is blocked during Install, so the label is repainted by
+                    // hand.
+                    Refresh();
+                };
+            }
+            try
+            {
+                // AfterInstall, and so the success message, is reached only when no step throws.
+                _installer.Install(new Dictionary<object, object>());
+            }
+            catch (CancelInstallationException ex)
+            {
+                LogException(ex);
+            }
+            catch (Exception ex)
+            {
+                LogException(ex);
+            }
+            finally
+            {
+                // The window always closes, so a failure is kept only in the trace output.
+                Close();
+            }
+			base.OnShown(e);
+		}
+
+        private void LogException(Exception ex)
+        {
+            statusLabel.Text = ex.Message;
+            Trace.TraceError(ex.ToString());
+        }
+    }
+}
