@@ -1,0 +1,34 @@
+// Stand-in for the mail core's module (EPiServer.Mail.Core.EPiServerMailModule): its registry of
+// recipient sources, created from the types named in the "episerver.mail.sources" section
+// (key: a name, value: the source's assembly-qualified type name).
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Configuration;
+using System.Linq;
+using EPiServer.Mail.Core.Sources;
+
+namespace EPiServer.Mail.Core
+{
+    public class EPiServerMailModule
+    {
+        private static readonly Lazy<List<IRecipientSource>> s_sources = new Lazy<List<IRecipientSource>>(LoadSources);
+
+        public static IList<IRecipientSource> Sources
+        {
+            get { return s_sources.Value; }
+        }
+
+        /// <summary>Returns the configured source with this ID, or null.</summary>
+        public static IRecipientSource GetRecipientSource(Guid id)
+        {
+            return Sources.FirstOrDefault(source => source.ID == id);
+        }
+
+        private static List<IRecipientSource> LoadSources()
+        {
+            NameValueCollection section = (NameValueCollection)ConfigurationManager.GetSection("episerver.mail.sources") ?? new NameValueCollection();
+            return section.AllKeys.Select(key => (IRecipientSource)Activator.CreateInstance(Type.GetType(section[key], true))).ToList();
+        }
+    }
+}
