@@ -1,4 +1,5 @@
 #!/usr/bin/env bash
 # Lists the schema files in the order they load: the stand-ins' first, then the modules'.
 cd "$(dirname "$0")/.."
-ls stubs/*/sql/*.sql [0-9]*/sql/*.sql 2>/dev/null
+ls stubs/*/sql/*.sql
+ls [0-9]*/sql/*.sql

@@ -15,6 +15,10 @@ layout() { # <web root> <database>
   sed "s/Database=episerver;/Database=$2;/" "$bin/CmsSite.dll.config" > "$root/web.config"
   # Each module's markup at the virtual path its code uses.
   mkdir -p "$root/SampleSource" && cp 006_EPiServerMailSampleSource/src/*.as?x "$root/SampleSource/"
+  mkdir -p "$root/DalviNex" && cp 004_EPiServerMailSourcesDalviNex/src/Web/*.ascx "$root/DalviNex/"
+  cp -r stubs/CmsSite/Community "$root/" && rm "$root"/Community/*.cs
+  cp 003_EPiServerMailSourcesTalriLio/CommunitySource.config "$root/"
+  mkdir -p "$root/lang" && cp [0-9]*/lang/*.xml "$root/lang/"
 }
 
 serve() { # <database> <port>

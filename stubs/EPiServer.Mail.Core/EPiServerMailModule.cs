@@ -13,6 +13,18 @@ namespace EPiServer.Mail.Core
     public class EPiServerMailModule
     {
         private static readonly Lazy<List<IRecipientSource>> s_sources = new Lazy<List<IRecipientSource>>(LoadSources);
+        private static readonly EPiServerMailModule s_instance = new EPiServerMailModule();
+
+        public static EPiServerMailModule Instance
+        {
+            get { return s_instance; }
+        }
+
+        /// <summary>The module's name in the common framework's module access rights.</summary>
+        public string UniqueName
+        {
+            get { return "EPiServerMail"; }
+        }
 
         public static IList<IRecipientSource> Sources
         {

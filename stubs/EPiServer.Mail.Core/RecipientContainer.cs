@@ -37,6 +37,12 @@ namespace EPiServer.Mail.Core
         public int SiteId { get; private set; }
 
         public string[] AttributeNames { get; private set; }
+
+        /// <summary>The site of the list, null for none.</summary>
+        public Site.ISite Site
+        {
+            get { return Core.Site.SiteHandler.Instance.GetSite(SiteId); }
+        }
     }
 
     public class RecipientContainerCollection : List<RecipientContainer>

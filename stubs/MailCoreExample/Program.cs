@@ -5,6 +5,7 @@
 //   containers <source> [--site ID] [--page N] [--size N] [--sort Field:Ascending|Descending ...]
 //   recipients <source> <container ID>
 //   unsubscribe|subscribe <source> <recipient ID>
+//   add-site <name> | remove-site <site ID>
 // <source> is a source's ID or name.
 using System;
 using System.Collections.Generic;
@@ -28,7 +29,7 @@ namespace MailCoreExample
             catch (ArgumentException e)
             {
                 Console.Error.WriteLine(e.Message);
-                Console.Error.WriteLine("usage: sources | containers <source> [--site ID] [--page N] [--size N] [--sort Field:Direction ...] | recipients <source> <container ID> | unsubscribe|subscribe <source> <recipient ID>");
+                Console.Error.WriteLine("usage: sources | containers <source> [--site ID] [--page N] [--size N] [--sort Field:Direction ...] | recipients <source> <container ID> | unsubscribe|subscribe <source> <recipient ID> | add-site <name> | remove-site <site ID>");
                 return 2;
             }
         }
@@ -44,6 +45,16 @@ namespace MailCoreExample
             }
             if (args.Length < 2)
                 throw new ArgumentException("Name a command and a source.");
+            if (command == "add-site" || command == "remove-site")
+            {
+                // The sources are loaded first, as the mail module is, so that they hear of the change.
+                EPiServerMailModule.Sources.Count.ToString();
+                if (command == "add-site")
+                    Console.WriteLine("added site {0}", SiteHandler.Instance.AddSite(args[1]).ID);
+                else
+                    SiteHandler.Instance.RemoveSite(SiteHandler.Instance.GetSite(int.Parse(args[1])) ?? throw new ArgumentException("No such site."));
+                return;
+            }
             IRecipientSource named = FindSource(args[1]);
             switch (command)
             {
@@ -81,7 +92,7 @@ namespace MailCoreExample
                 string value = options[i + 1];
                 switch (options[i])
                 {
-                    case "--site": site = new Site(int.Parse(value), "Site " + value); break;
+                    case "--site": site = SiteHandler.Instance.GetSite(int.Parse(value)) ?? new Site(int.Parse(value), "Site " + value); break;
                     case "--page": page = int.Parse(value); break;
                     case "--size": pageSize = int.Parse(value); break;
                     case "--sort":

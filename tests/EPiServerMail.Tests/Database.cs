@@ -26,8 +26,7 @@ namespace EPiServerMail.Tests
                 Run(admin, "DROP DATABASE IF EXISTS " + name + " WITH (FORCE)");
                 Run(admin, "CREATE DATABASE " + name);
             }
-            foreach (string file in Shell("tools/schema-files.sh").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
-                Execute(File.ReadAllText(Path.Combine(Root, file)));
+            LoadSchema();
         }
 
         public static string ConnectionString
@@ -50,10 +49,17 @@ namespace EPiServerMail.Tests
             }
         }
 
-        /// <summary>Empties every table.</summary>
+        /// <summary>Empties every table, then loads the schema again (with the rows it seeds).</summary>
         public static void Clear()
         {
             Execute("DO $$ DECLARE t text; BEGIN FOR t IN SELECT tablename FROM pg_tables WHERE schemaname = 'public' LOOP EXECUTE 'TRUNCATE ' || t || ' RESTART IDENTITY CASCADE'; END LOOP; END $$");
+            LoadSchema();
+        }
+
+        private static void LoadSchema()
+        {
+            foreach (string file in Shell("tools/schema-files.sh").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                LoadSchemaFile(file);
         }
 
         public static void LoadSchemaFile(string file)
