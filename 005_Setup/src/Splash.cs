@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration.Install;
 using System.Windows.Forms;
 using System.Diagnostics;
+using System.Drawing;
 
 namespace Setup
 {
@@ -14,13 +15,12 @@ namespace Setup
     public partial class Splash : Form
 	{
         private Installer _installer;
-        private bool _enableLogging;
 
-		public Splash(Installer installer, bool enableLogging)
+		public Splash(Installer installer, Image backgroundImage)
 		{
             _installer = installer;
-            _enableLogging = enableLogging;
             InitializeComponent();
+            BackgroundImage = backgroundImage;
 		}
 
 		/// <summary>

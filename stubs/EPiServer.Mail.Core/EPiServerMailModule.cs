@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
 using System.Linq;
+using EPiServer.Common.Categories;
 using EPiServer.Mail.Core.Sources;
 
 namespace EPiServer.Mail.Core
@@ -14,6 +15,12 @@ namespace EPiServer.Mail.Core
     {
         private static readonly Lazy<List<IRecipientSource>> s_sources = new Lazy<List<IRecipientSource>>(LoadSources);
         private static readonly EPiServerMailModule s_instance = new EPiServerMailModule();
+        private static readonly MailSettings s_settings = new MailSettings();
+
+        public static MailSettings Settings
+        {
+            get { return s_settings; }
+        }
 
         public static EPiServerMailModule Instance
         {
@@ -29,6 +36,25 @@ namespace EPiServer.Mail.Core
         public static IList<IRecipientSource> Sources
         {
             get { return s_sources.Value; }
+        }
+
+        /// <summary>The path of the site's mail category ("EPiServerMail/Global" without a site).</summary>
+        public string GetCategoryPath(Site.ISite site)
+        {
+            return "EPiServerMail/" + (site == null ? "Global" : site.Name);
+        }
+
+        /// <summary>The site's mail category, created with its parents when missing.</summary>
+        public ICategory GetSiteCategory(Site.ISite site)
+        {
+            ICategory parent = null;
+            string path = null;
+            foreach (string name in GetCategoryPath(site).Split('/'))
+            {
+                path = path == null ? name : path + "/" + name;
+                parent = CategoryHandler.Instance.GetCategory(path) ?? CategoryHandler.Instance.AddCategory(new Category(name) { Parent = parent });
+            }
+            return parent;
         }
 
         /// <summary>Returns the configured source with this ID, or null.</summary>

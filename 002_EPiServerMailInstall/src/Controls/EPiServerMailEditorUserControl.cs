@@ -119,7 +119,7 @@ namespace EPiServer.Mail.Install.Controls
             // Runs on every check change so the account and password fields follow the None
             // button.
             SetAccountFieldsEnabledState();
-            if (MailServerAuthLoginRadioButton.Enabled)
+            if (MailServerAuthLoginRadioButton.Checked)
             {
                 _smtpServerAuthMode = "AuthLogin";
             }
@@ -128,7 +128,7 @@ namespace EPiServer.Mail.Install.Controls
         private void MailServerCramMD5Button_CheckedChanged(object sender, EventArgs e)
         {
             SetAccountFieldsEnabledState();
-            if (MailServerCramMD5Button.Enabled)
+            if (MailServerCramMD5Button.Checked)
             {
                 _smtpServerAuthMode = "CramMD5";
             }
@@ -137,7 +137,7 @@ namespace EPiServer.Mail.Install.Controls
         private void MailServerNoneRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             SetAccountFieldsEnabledState();
-            if (MailServerNoneRadioButton.Enabled)
+            if (MailServerNoneRadioButton.Checked)
             {
                 _smtpServerAuthMode = "None";
             }

@@ -11,55 +11,6 @@ using EPiServer.Mail.Install.Properties;
 namespace EPiServer.Mail.Install.Wizards
 {
     /// <summary>
-    /// Mail settings shown on the summary page. All values are held as strings, including the port
-    /// and the authentication mode, exactly as the editor page supplies them.
-    /// </summary>
-    [WizardSummary(ResourcesClass = typeof(Resources), TitleResourceId = "SiteSettings")]
-    public class MailWizardHelper
-    {
-        /// <summary>
-        /// Kept but never read in this class.
-        /// </summary>
-        private WizardBase _wizard;
-       
-        public MailWizardHelper(WizardBase wizard)
-        {
-            _wizard = wizard;
-        }
-
-        [WizardSummaryItem(DescriptionResourceId = "OutgoingSMTPPort", CategoryResourceId = "SmtpSettings")]
-        public string SmtpServerPort { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "OutgoingSMTPServerName", CategoryResourceId = "SmtpSettings")]
-        public string SmtpServerAddress { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "OutgoingSMTPServerAccount", CategoryResourceId = "SmtpSettings")]
-        public string SmtpAccount { get; set; }
-
-        /// <summary>
-        /// Masked on the summary page.
-        /// </summary>
-        [WizardSummaryItem(DescriptionResourceId = "OutgoingSMTPServerPassword", CategoryResourceId = "SmtpSettings", MaskInput = true)]
-        public string SmtpPassword { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "OutgoingSMTPServerAuthMode", CategoryResourceId = "SmtpSettings")]
-        public string SmtpServerAuthMode { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "FromSMTPEmailAddress", CategoryResourceId = "SmtpSettings")]
-        public string MailFromAddress { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "DefaultSMTPSenderMemberId", CategoryResourceId = "DefaultSenderSettings")]
-        public string DefaultFromAddress { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "DefaultSMTPSenderName", CategoryResourceId = "DefaultSenderSettings")]
-        public string DefaultFromName { get; set; }
-
-        [WizardSummaryItem(DescriptionResourceId = "MailEditorWebUrl", CategoryResourceId = "WebSiteSettings")]
-        public string WebSiteUrl { get; set; }
-
-    }
-
-    /// <summary>
     /// The site chosen in the wizard. The values are filled by ReadSiteControl and
     /// ReadModulesControl in PostShow.
     /// </summary>

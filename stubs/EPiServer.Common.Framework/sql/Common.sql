@@ -95,3 +95,40 @@ RETURNS TABLE (blnRead boolean, blnCreate boolean, blnChange boolean, blnAdminis
 LANGUAGE sql STABLE AS $$
     SELECT blnRead, blnCreate, blnChange, blnAdministrate FROM tblEPiServerCommonModuleAccess WHERE intUserID = id AND strModule = module
 $$;
+
+-- Categories: a tree of names.
+CREATE TABLE IF NOT EXISTS tblEPiServerCommonCategory (
+    intID serial PRIMARY KEY,
+    strName text NOT NULL,
+    intParentID integer REFERENCES tblEPiServerCommonCategory (intID) ON DELETE CASCADE
+);
+
+-- Columns: 0 ID, 1 name.
+CREATE OR REPLACE FUNCTION spEPiServerCommonGetCategory(id integer)
+RETURNS TABLE (intID integer, strName text)
+LANGUAGE sql STABLE AS $$
+    SELECT intID, strName FROM tblEPiServerCommonCategory WHERE intID = id
+$$;
+
+CREATE OR REPLACE FUNCTION spEPiServerCommonGetChildCategories(id integer)
+RETURNS TABLE (intID integer, strName text)
+LANGUAGE sql STABLE AS $$
+    SELECT intID, strName FROM tblEPiServerCommonCategory WHERE intParentID = id ORDER BY strName
+$$;
+
+-- The category whose names from the root, joined by '/', are the path.
+CREATE OR REPLACE FUNCTION spEPiServerCommonGetCategoryByPath(path text)
+RETURNS TABLE (intID integer, strName text)
+LANGUAGE sql STABLE AS $$
+    WITH RECURSIVE tree (intID, strName, strPath) AS (
+        SELECT intID, strName, strName FROM tblEPiServerCommonCategory WHERE intParentID IS NULL
+        UNION ALL
+        SELECT c.intID, c.strName, t.strPath || '/' || c.strName FROM tblEPiServerCommonCategory c JOIN tree t ON c.intParentID = t.intID
+    )
+    SELECT intID, strName FROM tree WHERE strPath = path ORDER BY intID LIMIT 1
+$$;
+
+CREATE OR REPLACE FUNCTION spEPiServerCommonAddCategory(name text, parentID integer)
+RETURNS integer LANGUAGE sql AS $$
+    INSERT INTO tblEPiServerCommonCategory (strName, intParentID) VALUES (name, parentID) RETURNING intID
+$$;

@@ -29,8 +29,20 @@ namespace EPiServer.Business.Overlook.SetupBootstrapper
             // file below come from this logger.
             logger.Begin();
 
-            UserInteraction ui = new UserInteraction();
+            Installer chain = BuildChain(new UserInteraction());
 
+            // The splash screen is given the chain rather than the chain being run here, so the
+            // form drives the run.
+            Splash splash = new Splash(chain, Properties.Resources.episerver_overlook__splash);
+            // Blocks until the splash form closes, which ends the setup process.
+            Application.Run(splash);
+        }
+
+        /// <summary>
+        /// The installer chain, in the order its steps run.
+        /// </summary>
+        internal static Installer BuildChain(UserInteraction ui)
+        {
             Installer chain = new Installer();
             // All child installers share this context, so their output goes to the same install
             // log.
@@ -140,12 +152,7 @@ namespace EPiServer.Business.Overlook.SetupBootstrapper
             // Kept last so it checks for a pending restart only after every package step has had
             // its chance to request one.
             chain.Installers.Add(new RebootMonitor());
-
-            // The splash screen is given the chain rather than the chain being run here, so the
-            // form drives the run.
-            Splash splash = new Splash(chain, Properties.Resources.episerver_overlook__splash);
-            // Blocks until the splash form closes, which ends the setup process.
-            Application.Run(splash);
+            return chain;
         }
     }
 }

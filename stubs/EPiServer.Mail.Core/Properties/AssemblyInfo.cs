@@ -1,0 +1,4 @@
+// The mail core stand-in's version, as the installer reads it from a site's bin folder.
+using System.Reflection;
+
+[assembly: AssemblyVersion("5.0.0.0")]
