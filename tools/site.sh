@@ -17,6 +17,9 @@ layout() { # <web root> <database>
   mkdir -p "$root/SampleSource" && cp 006_EPiServerMailSampleSource/src/*.as?x "$root/SampleSource/"
   mkdir -p "$root/DalviNex" && cp 004_EPiServerMailSourcesDalviNex/src/Web/*.ascx "$root/DalviNex/"
   cp -r stubs/CmsSite/Community "$root/" && rm "$root"/Community/*.cs
+  cp stubs/CmsSite/*.aspx "$root/"
+  mkdir -p "$root/EPiServerMail/PlugIns" && cp 001_EPiServerMailCoreEP/src/Web/*.ascx "$root/EPiServerMail/PlugIns/"
+  cp -r 001_EPiServerMailCoreEP/Images "$root/EPiServerMail/"
   cp 003_EPiServerMailSourcesTalriLio/CommunitySource.config "$root/"
   mkdir -p "$root/lang" && cp [0-9]*/lang/*.xml "$root/lang/"
 }
