@@ -8,16 +8,18 @@ cd "$(dirname "$0")/.."
 repo=$(pwd)
 cmd="${1:-}"
 
-layout() { # <web root> <database>
+layout() { # <web root> <database> <broker port>
   local root=$1 bin=stubs/CmsSite/bin/Debug/net48
   rm -rf "$root" && mkdir -p "$root/bin"
   cp "$bin"/*.dll "$root/bin/"
-  sed "s/Database=episerver;/Database=$2;/" "$bin/CmsSite.dll.config" > "$root/web.config"
+  sed "s/Database=episerver;/Database=$2;/; s|/tmp/episerver-site-8080|$(dirname "$root")|; s/127.0.0.1:8081/127.0.0.1:$3/g" "$bin/CmsSite.dll.config" > "$root/web.config"
   # Each module's markup at the virtual path its code uses.
   mkdir -p "$root/SampleSource" && cp 006_EPiServerMailSampleSource/src/*.as?x "$root/SampleSource/"
   mkdir -p "$root/DalviNex" && cp 004_EPiServerMailSourcesDalviNex/src/Web/*.ascx "$root/DalviNex/"
-  cp -r stubs/CmsSite/Community "$root/" && rm "$root"/Community/*.cs
+  # The host's own pages: the edit panel, page template, search pages, mail core and CMS UI pages.
   cp stubs/CmsSite/*.aspx "$root/"
+  for folder in Community EPiServerMail UI Util; do cp -r "stubs/CmsSite/$folder" "$root/"; done
+  find "$root" -name "*.cs" -delete
   mkdir -p "$root/EPiServerMail/PlugIns" && cp 001_EPiServerMailCoreEP/src/Web/*.ascx "$root/EPiServerMail/PlugIns/"
   cp -r 001_EPiServerMailCoreEP/Images "$root/EPiServerMail/"
   cp 003_EPiServerMailSourcesTalriLio/CommunitySource.config "$root/"
@@ -27,8 +29,10 @@ layout() { # <web root> <database>
 serve() { # <database> <port>
   local db=$1 port=$2 run=/tmp/episerver-site-$2
   stop "$port"
-  layout "$run/root" "$db"
-  mkdir -p "$run/nginx"
+  layout "$run/root" "$db" $((port + 1))
+  mkdir -p "$run/nginx" "$run/mail"
+  [ -f "$run/broker.crt" ] || openssl req -x509 -newkey rsa:2048 -nodes -subj /CN=127.0.0.1 -days 365 \
+    -keyout "$run/broker.key" -out "$run/broker.crt" >/dev/null 2>&1
   cat > "$run/nginx.conf" <<CONF
 pid $run/nginx.pid;
 error_log $run/nginx-error.log;
@@ -46,6 +50,16 @@ http {
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
       fastcgi_pass 127.0.0.1:$((port + 1000));
+    }
+  }
+  # The mail service's restriction script (a stand-in): no restrictions.
+  server {
+    listen 127.0.0.1:$((port + 1)) ssl;
+    ssl_certificate $run/broker.crt;
+    ssl_certificate_key $run/broker.key;
+    location = /Public/Restrictions {
+      default_type application/javascript;
+      return 200 "var restrictions = { remainingOrderMails: -1, remainingRecipients: -1 };";
     }
   }
 }

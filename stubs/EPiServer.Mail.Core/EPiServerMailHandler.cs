@@ -76,11 +76,11 @@ namespace EPiServer.Mail.Core
             }
         }
 
-        /// <summary>Removes each element of the tag, with its content.</summary>
+        /// <summary>Removes each element of the tag, with its content up to its end tag when it has one.</summary>
         public static string StripTag(string html, string tag)
         {
             string name = Regex.Escape(tag);
-            return Regex.Replace(html, "<" + name + "\\b[^>]*?(/>|>.*?</" + name + "\\s*>)", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            return Regex.Replace(html, "<" + name + "\\b[^>]*>(?:.*?</" + name + "\\s*>)?", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         }
 
         /// <summary>Removes each attribute whose name matches the pattern.</summary>

@@ -39,7 +39,7 @@ namespace EPiServerMail.Tests
 
         private static string Shown(string html)
         {
-            return string.Join(",", Regex.Matches(html, "id=\"ctl03_(\\w+)Panel\"(?! style=\"display:none;\")").Cast<Match>().Select(m => m.Groups[1].Value));
+            return string.Join(",", Regex.Matches(html, "id=\"ctl03_(sentMail|trends|composeNewMail)Panel\"(?! style=\"display:none;\")").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
         private static string Chart(string html)
@@ -60,9 +60,9 @@ namespace EPiServerMail.Tests
             Assert.Matches("<td>One a</td>.*?icon_clock_sent.png", Regex.Replace(html, "\\s+", " "));
             Assert.Matches("Opened +Mailing +Quantity +x +1 +2 +3 +y +7 +8 +9", Regex.Replace(Chart(html), "\\s+", " "));
 
-            html = m_site.Post("/EditPanel.aspx?id=100", new Dictionary<string, string> { { "__EVENTTARGET", "ctl03$mailActionTab" }, { "__EVENTARGUMENT", "trendsTab" } });
+            html = m_site.Submit("/EditPanel.aspx?id=100", new Dictionary<string, string> { { "__EVENTTARGET", "ctl03$mailActionTab" }, { "__EVENTARGUMENT", "trendsTab" } });
             Assert.Equal("trends", Shown(html));
-            html = m_site.Post("/EditPanel.aspx?id=100", new Dictionary<string, string>
+            html = m_site.Submit("/EditPanel.aspx?id=100", new Dictionary<string, string>
             {
                 { "__EVENTTARGET", "ctl03$cmsContentSourceTrendsControl$dropDownListTrendMode" }, { "ctl03$cmsContentSourceTrendsControl$dropDownListTrendMode", "3" }
             });

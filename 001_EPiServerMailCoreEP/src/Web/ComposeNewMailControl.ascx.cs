@@ -311,8 +311,11 @@ namespace EPiServer.Mail.Core.EP.Web
 	        }
 	        else
 	        {
-		        labelOnSendMessageStatus.Visible = false;
-		        labelSendPreviewStatus.Visible = false;
+		        // Only the no-HTML warning is cleared; a status that this request's send or test copy
+		        // set stays visible.
+		        string noHtml = GlobalizationHandler.Instance.GetTranslation("EPiServer.Mail_labelDoesntHaveHtmlContent");
+		        labelOnSendMessageStatus.Visible &= labelOnSendMessageStatus.Text != noHtml;
+		        labelSendPreviewStatus.Visible &= labelSendPreviewStatus.Text != noHtml;
 	        }
 
 	 

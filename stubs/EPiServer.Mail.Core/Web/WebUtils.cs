@@ -2,6 +2,7 @@
 // making its URLs absolute, the attribute list of a recipient list, the mail source control
 // contract, the date picker, and the access-denied answer of its administration.
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -65,9 +66,32 @@ namespace EPiServer.Mail.Core.Web
     {
     }
 
+    /// <summary>A date and time typed as "yyyy-MM-dd HH:mm"; DateTime.MinValue while none is.</summary>
     public class DateTimePicker : System.Web.UI.UserControl
     {
-        public DateTime SelectedDate { get; set; }
+        private readonly TextBox m_text = new TextBox { ID = "date" };
+
+        public DateTime SelectedDate
+        {
+            get
+            {
+                EnsureChildControls();
+                DateTime date;
+                return DateTime.TryParseExact(m_text.Text, Format, CultureInfo.InvariantCulture, DateTimeStyles.None, out date) ? date : DateTime.MinValue;
+            }
+            set
+            {
+                EnsureChildControls();
+                m_text.Text = value.ToString(Format, CultureInfo.InvariantCulture);
+            }
+        }
+
+        private const string Format = "yyyy-MM-dd HH:mm";
+
+        protected override void CreateChildControls()
+        {
+            Controls.Add(m_text);
+        }
     }
 }
 

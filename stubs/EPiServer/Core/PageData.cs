@@ -22,6 +22,9 @@ namespace EPiServer.Core
             WorkID = workId;
         }
 
+        /// <summary>The root above the top pages.</summary>
+        public static readonly PageReference RootPage = new PageReference(0);
+
         public int ID { get; private set; }
 
         /// <summary>The version, 0 for the published one.</summary>

@@ -15,7 +15,7 @@ CREATE TABLE IF NOT EXISTS tblCMSPageVersion (
     blnPublished boolean NOT NULL DEFAULT false
 );
 
--- Columns: 0 ID, 1 name, 2 pending publish.
+-- Columns: 0 ID, 1 name, 2 pending publish. Page 0 is the root above the top pages.
 CREATE OR REPLACE FUNCTION spCMSGetPage(id integer)
 RETURNS TABLE (intID integer, strName text, blnPendingPublish boolean)
 LANGUAGE sql STABLE AS $$
@@ -25,7 +25,7 @@ $$;
 CREATE OR REPLACE FUNCTION spCMSGetChildren(id integer)
 RETURNS TABLE (intID integer, strName text, blnPendingPublish boolean)
 LANGUAGE sql STABLE AS $$
-    SELECT intID, strName, blnPendingPublish FROM tblCMSPage WHERE intParentID = id ORDER BY intID
+    SELECT intID, strName, blnPendingPublish FROM tblCMSPage WHERE intParentID IS NOT DISTINCT FROM nullif(id, 0) ORDER BY intID
 $$;
 
 CREATE OR REPLACE FUNCTION spCMSGetPageHtml(id integer)
