@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="false" Inherits="CmsSite.EditPanel" %>
+<%@ Page Language="C#" AutoEventWireup="false" ValidateRequest="false" Inherits="CmsSite.EditPanel" %>
 <%@ Register TagPrefix="EPiServerUI" Namespace="EPiServer.UI.WebControls" Assembly="EPiServer" %>
 <!DOCTYPE html>
 <html>

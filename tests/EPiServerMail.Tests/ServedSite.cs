@@ -44,7 +44,7 @@ namespace EPiServerMail.Tests
         private Dictionary<string, string> Form(bool everyField)
         {
             Dictionary<string, string> form = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(Html, "<input [^>]*>"))
+            foreach (Match input in Regex.Matches(Html, "<input (?:[^>\"]|\"[^\"]*\")*>"))
             {
                 string type = Attribute(input.Value, "type"), name = Attribute(input.Value, "name");
                 if (name != null && (type == "hidden" || everyField && type == "text"))
