@@ -95,13 +95,19 @@ namespace EPiServer.Mail.Install
                     command = sqlFactory.CreateConnection().CreateCommand();
                 }
 
-                command.CommandType = CommandType.Text;
-                command.CommandText = @"IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tblEPiServerCommonUser]') AND type in (N'U'))
+                // The command is disposed, and so is the connection made for it without a
+                // transaction; the transaction's connection stays open.
+                using (command)
+                using (useTransaction ? null : command.Connection)
+                {
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = @"IF EXISTS (SELECT * FROM sys.objects WHERE object_id = OBJECT_ID(N'[dbo].[tblEPiServerCommonUser]') AND type in (N'U'))
                                             SELECT CAST(1 AS bit)
                                         ELSE
                                             SELECT CAST(0 AS bit)";
 
-                return Convert.ToBoolean(command.ExecuteScalar());
+                    return Convert.ToBoolean(command.ExecuteScalar());
+                }
             }
             catch (SqlException)
             {

@@ -273,9 +273,9 @@ namespace EPiServer.Mail.Sources.TalriLio
                         Site site = (Site)SiteHandler.Instance.GetSite(siteId);
                         if (site == null || CommunitySystem.CurrentContext.DefaultSecurity.NewUser.GetAttribute(m_subscriptionUserAttributeName) == null)
                         {
-                            // An unknown site or a missing subscription attribute ends the loop,
-                            // so any rows after it are dropped, not only this one.
-                            break;
+                            // A row for an unknown site, or a missing subscription attribute, is
+                            // skipped; the rows after it are still read.
+                            continue;
                         }
 
                         recipientCount = GetRecipientCountBySite(site);
@@ -358,9 +358,10 @@ namespace EPiServer.Mail.Sources.TalriLio
         public RecipientContainerCollection GetRecipientContainers(EPiServer.Mail.Core.Site.ISite site, int page, int pageSize, out int totalItems, params RecipientContainerSortOrder[] order)
         {
             // The paging arguments are not applied; all containers for the site are returned at
-            // once.
-            totalItems = 1;
-            return GetRecipientContainers(site);
+            // once, and their number is the total.
+            RecipientContainerCollection containers = GetRecipientContainers(site);
+            totalItems = containers.Count;
+            return containers;
         }
 
         public void AddBouncedAddress(RecipientContainer container, string address)

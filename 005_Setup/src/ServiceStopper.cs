@@ -56,7 +56,8 @@ namespace Setup
                     try
                     {
                         svc.Stop();
-                        // Recorded only after Stop returns without throwing.
+                        svc.WaitForStatus(ServiceControllerStatus.Stopped);
+                        // Recorded only once the service has stopped.
                         StoppedServices.Add(svc.ServiceName);
                         Context.LogMessage(svc.ServiceName + " successfully stopped.");
                     }
@@ -81,7 +82,8 @@ namespace Setup
         {
             base.Rollback(savedState);
 
-            // Both lists must contain the name, so only services this run stopped are restarted.
+            // Both lists must contain the name, so only services this run stopped, and that are
+            // still stopped, are restarted.
             var services = from svc in ServiceController.GetServices()
                            where StoppedServices.Contains(svc.ServiceName)
                               && Services.Contains(svc.ServiceName)
@@ -89,7 +91,7 @@ namespace Setup
 
             foreach (var svc in services)
             {
-                if ((svc.Status & (ServiceControllerStatus.Stopped | ServiceControllerStatus.StartPending | ServiceControllerStatus.StopPending | ServiceControllerStatus.Running)) > 0)
+                if (svc.Status == ServiceControllerStatus.Stopped)
                 {
                     try
                     {

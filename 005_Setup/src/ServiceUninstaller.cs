@@ -105,6 +105,7 @@ namespace Setup
                 {
                     Context.LogMessage("Stopping " + _serviceName + ".");
                     service.Stop();
+                    service.WaitForStatus(ServiceControllerStatus.Stopped);
                     Context.LogMessage(_serviceName + " stopped.");
                 }
 
@@ -225,10 +226,12 @@ namespace Setup
 
         private string GetExePath()
         {
-            RegistryKey HKCU = Registry.LocalMachine.OpenSubKey(String.Format("System\\CurrentControlSet\\Services\\{0}", _serviceName));
-            // ImagePath is often quoted. The quotes are removed so that File.Exists and
-            // Path.GetDirectoryName get a plain path.
-            return HKCU.GetValue("ImagePath").ToString().Trim(new char[] { '"' });
+            using (RegistryKey HKCU = Registry.LocalMachine.OpenSubKey(String.Format("System\\CurrentControlSet\\Services\\{0}", _serviceName)))
+            {
+                // ImagePath is often quoted. The quotes are removed so that File.Exists and
+                // Path.GetDirectoryName get a plain path.
+                return HKCU.GetValue("ImagePath").ToString().Trim(new char[] { '"' });
+            }
         }
 
         public override string ToString()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Configuration.Install;
 using System.Windows.Forms;
@@ -47,26 +48,44 @@ namespace Setup
                     Refresh();
                 };
             }
+            // Install records in it which steps ran, so that Rollback can undo them.
+            var savedState = new Dictionary<object, object>();
             try
             {
                 // AfterInstall, and so the success message, is reached only when no step throws.
-                _installer.Install(new Dictionary<object, object>());
+                _installer.Install(savedState);
             }
             catch (CancelInstallationException ex)
             {
+                // The step that cancels has told the user why.
                 LogException(ex);
+                Rollback(savedState);
+            }
+            catch (Exception ex)
+            {
+                LogException(ex);
+                MessageBox.Show(ex.Message, Constants.messageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                Rollback(savedState);
+            }
+            finally
+            {
+                // The window always closes once the steps have run or been rolled back.
+                Close();
+            }
+			base.OnShown(e);
+		}
+
+        private void Rollback(IDictionary savedState)
+        {
+            try
+            {
+                _installer.Rollback(savedState);
             }
             catch (Exception ex)
             {
                 LogException(ex);
             }
-            finally
-            {
-                // The window always closes, so a failure is kept only in the trace output.
-                Close();
-            }
-			base.OnShown(e);
-		}
+        }
 
         private void LogException(Exception ex)
         {

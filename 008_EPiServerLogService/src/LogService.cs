@@ -46,8 +46,9 @@ namespace EPiServer.Log.Service {
         Start();
 
         // Console.Read returns one character at a time, so any other input, including the enter
-        // key, simply loops; an end of input (-1) also keeps looping.
-        while ( 'q' != Console.Read() ) {
+        // key, simply loops; an end of input (-1) stops as 'q' does.
+        int key;
+        while ( 'q' != ( key = Console.Read() ) && -1 != key ) {
         }
 
         Stop();

@@ -56,6 +56,7 @@ namespace EPiServerMail.Tests
             source.UnsubscribeRecipient(source.GetRecipients(all)[0], true);
             Assert.Equal("c@example.com", source.GetRecipients(all).Single().Email);
 
+            Database.Execute("INSERT INTO tblEPiServerMailTalriLioSiteSource (intSiteID) VALUES (0)");
             Site intranet = SiteHandler.Instance.AddSite("Intranet");
             Assert.Equal("All users on Intranet", Lists(source, intranet).Single().Name);
             SiteHandler.Instance.RemoveSite(intranet);

@@ -120,7 +120,7 @@ namespace EPiServerMail.Tests
         }
 
         [Fact]
-        public void SendingWaitsForActivationAndASubject()
+        public void SendingWaitsForActivationASubjectAndThePage()
         {
             EPiServerMailHandler.AccountActivationStatus = ActivationStatus.Pending;
             string html = Compose();
@@ -135,6 +135,11 @@ namespace EPiServerMail.Tests
             Submit("textBoxCategory", "Weekly", "buttonAddCategory", "Add category");
             html = Submit("textBoxSubject", "", "buttonSend", "Send");
             Assert.Matches("id=\"ctl03_composeNewMailControl_validatorSubject\" style=\"color:Red;\">Give the subject.", html);
+            Assert.Empty(Mails());
+
+            Database.Execute("UPDATE tblCMSPage SET strHtml = NULL WHERE intID = 100");
+            html = Submit("textBoxSubject", "Gone", "buttonSend", "Send");
+            Assert.Equal("This page has no HTML content to send.", Text(html, "labelOnSendMessageStatus"));
             Assert.Empty(Mails());
         }
 

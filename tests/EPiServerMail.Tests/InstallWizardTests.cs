@@ -107,6 +107,27 @@ namespace EPiServerMail.Tests
             return errors.GetError(Find<Control>(page, control));
         }
 
+        /// <summary>Runs the action, closing the message box it shows; gives that box's caption.</summary>
+        internal static string ClosingMessageBox(Action action)
+        {
+            string box = null;
+            Timer closer = new Timer { Interval = 200 };
+            closer.Tick += delegate
+            {
+                Form shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
+                if (shown != null)
+                {
+                    box = shown.Text;
+                    shown.Close();
+                    closer.Stop();
+                }
+            };
+            closer.Start();
+            action();
+            closer.Stop();
+            return box;
+        }
+
         [Fact]
         public void SelectSiteWizardListsCms6SitesWithoutMailAndSummarisesTheMailSettings()
         {
@@ -132,6 +153,9 @@ namespace EPiServerMail.Tests
                     Assert.NotEqual("", Error(page, wrong));
                 Find<TextBox>(page, "MailServerAddressTextBox").Text = "mail server";
                 Assert.False(frame.Next());
+                FillMailPage(page, "mail.example.org", "abc", "http://www.example.org", "editor@example.org");
+                Assert.False(frame.Next());
+                Assert.NotEqual("", Error(page, "MailServerPortTextBox"));
 
                 FillMailPage(page, "mail.example.org", "587", "http://www.example.org", "editor@example.org");
                 Find<RadioButton>(page, "MailServerAuthLoginRadioButton").Checked = true;
@@ -156,8 +180,10 @@ namespace EPiServerMail.Tests
                 "EPiServer.dll=6.0.530.0", "EPiServer.Common.Framework.dll=2.3.0.0", "EPiServer.Community.dll=4.0.0.0");
             Directory.CreateDirectory(Path.Combine(EPiServer.Mail.Install.Runtime.Path, "Modules", "MailCommunitySource"));
 
-            using (WizardFrame frame = new WizardFrame(new SelectSiteUsingSqlServerWizard()))
+            SelectSiteUsingSqlServerWizard wizard = new SelectSiteUsingSqlServerWizard { AdminUserName = "{0}admin" };
+            using (WizardFrame frame = new WizardFrame(wizard))
             {
+                wizard.SeedName = "mail";
                 Pick(frame, "community");
                 Assert.True(frame.Next());
                 SqlServerMailControl database = Assert.IsType<SqlServerMailControl>(frame.CurrentPage);
@@ -171,28 +197,13 @@ namespace EPiServerMail.Tests
                 // admin page is not skipped.
                 Assert.True(frame.Next());
                 DatabaseUserControl admin = Assert.IsType<DatabaseUserControl>(frame.CurrentPage);
-                Find<TextBox>(admin, "txtDatabaseUserName").Text = "mailadmin";
+                Assert.Equal("mailadmin", Find<TextBox>(admin, "txtDatabaseUserName").Text);
                 Find<TextBox>(admin, "txtDatabaseUserPassword").Text = "one";
                 Find<TextBox>(admin, "txtDatabaseUserPasswordValidate").Text = "two";
                 Assert.False(frame.Next());
                 Find<TextBox>(admin, "txtDatabaseUserPasswordValidate").Text = "one";
 
-                string box = null;
-                Timer closer = new Timer { Interval = 200 };
-                closer.Tick += delegate
-                {
-                    Form shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox"));
-                    if (shown != null)
-                    {
-                        box = shown.Text;
-                        shown.Close();
-                        closer.Stop();
-                    }
-                };
-                closer.Start();
-                Assert.True(frame.Next());
-                closer.Stop();
-                Assert.Equal("SMTP settings", box);
+                Assert.Equal("SMTP settings", ClosingMessageBox(() => Assert.True(frame.Next())));
 
                 FillMailPage(frame.CurrentPage, "mail.example.org", "25", "http://www.example.org/", "editor@example.org");
                 Assert.True(frame.Next());
@@ -289,7 +300,7 @@ namespace EPiServerMail.Tests
             Assert.Equal(1444, page.SQLServerPort);
             Assert.Equal("u", page.ProductLoginName);
             Assert.Equal("", page.ProductLoginPassword);
-            Assert.False(page.ProductUseWindowsAuthentication);
+            Assert.True(page.ProductUseWindowsAuthentication);
         }
     }
 }

@@ -204,6 +204,30 @@ namespace EPiServerMail.Tests
             Assert.Contains("a traced line", log);
             Assert.Equal(Path.Combine(Folder, "Setup.TalriLio.msi.log"), logger.GetLogFile("TalriLio.msi"));
         }
+
+        private class FailingChain : Installer
+        {
+            public readonly List<string> Steps = new List<string>();
+
+            public override void Install(IDictionary stateSaver)
+            {
+                Steps.Add("Install");
+                throw new InvalidOperationException("The disk is full.");
+            }
+
+            public override void Rollback(IDictionary savedState)
+            {
+                Steps.Add("Rollback");
+            }
+        }
+
+        [Fact]
+        public void Splash_AFailingChainIsShownToTheUser_AndRolledBack()
+        {
+            var chain = new FailingChain();
+            Assert.Equal(Constants.messageBoxCaption, InstallWizardTests.ClosingMessageBox(() => Application.Run(new Splash(chain, null))));
+            Assert.Equal(new[] { "Install", "Rollback" }, chain.Steps);
+        }
     }
 
     [Collection("Setup")]

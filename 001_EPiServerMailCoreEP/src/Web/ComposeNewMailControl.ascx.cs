@@ -900,9 +900,9 @@ namespace EPiServer.Mail.Core.EP.Web
             }
             catch(Exception e)
             {                
-                // Any fetch error gives an empty string, which callers treat as a page without
-                // HTML content.
-                return ""; 
+                // A fetch error gives null: the preview section shows it as a page without HTML
+                // content, and BuildMessage builds no message from it.
+                return null; 
             }            
         }
 
@@ -918,7 +918,7 @@ namespace EPiServer.Mail.Core.EP.Web
                 text = "";
 
             if (html == null)
-                html = "";
+                return null;
 
             // When this option is on, scripts, on* event attributes, embedded objects, applets and
             // form tags are removed from the HTML.

@@ -28,7 +28,7 @@ namespace EPiServer.Mail.Install.Cmdlets
                 // so Common FW must be directly upgraded from 2.2.x.x to 2.3.0.0
                 if (oldVersion.Major == 2 && oldVersion.Minor == 2)
                 {
-                    oldVersion = new Version(2, 3,  oldVersion.Build, oldVersion.Revision);
+                    oldVersion = new Version(2, 3, 0, 0);
                 }
             }
 

@@ -68,14 +68,14 @@ namespace EPiServer.Mail.Install.Controls
                 // user corrects the input.
                 ErrorProvider.Clear();
 
-                if (txtDatabaseUserName.Text.Length < 1)
+                if (txtDatabaseUserName.Text.Trim().Length < 1)
                 {
                     ErrorProvider.SetError(txtDatabaseUserName, Mail.Install.Properties.Resources.ValueRequired);
                     // All three checks run, so every failing field gets a marker at once. e.Error
                     // is only ever set to true here, never reset.
                     e.Error = true;
                 }
-                if (txtDatabaseUserPassword.Text.Length < 1)
+                if (txtDatabaseUserPassword.Text.Trim().Length < 1)
                 {
                     ErrorProvider.SetError(txtDatabaseUserPassword, Mail.Install.Properties.Resources.ValueRequired);
                     e.Error = true;

@@ -180,11 +180,11 @@ namespace EPiServer.Mail.Install.Controls
             }
 
             int portNumber;
-            int.TryParse(MailServerPortTextBox.Text, out portNumber);
+            bool isNumber = int.TryParse(MailServerPortTextBox.Text, out portNumber) || MailServerPortTextBox.Text.Length < 1;
 
-            // Only numbers outside 0 to 65535 are flagged here; "70000" shows the message with the
-            // text as typed.
-            if (portNumber < 0 || portNumber > 65535)
+            // Text that is not a number, and numbers outside 0 to 65535, are flagged here; "70000"
+            // shows the message with the text as typed.
+            if (!isNumber || portNumber < 0 || portNumber > 65535)
             {
                 ErrorProvider.SetError(MailServerPortTextBox, string.Format(Properties.Resources.ValueIsNotAValidPortNumber, MailServerPortTextBox.Text));
                 e.Error = true;

@@ -123,9 +123,8 @@ namespace EPiServer.Mail.Install.Controls
                     else if (keyValue[0].Equals("Integrated Security", StringComparison.InvariantCultureIgnoreCase)
                         || keyValue[0].Equals("Trusted_Connection", StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // Only "SSPI" or "true", in any case, turn Windows authentication on;
-                        // "yes" turns it off.
-                        ProductUseWindowsAuthentication = keyValue[1].Equals("SSPI", StringComparison.InvariantCultureIgnoreCase) || keyValue[1].Equals("true", StringComparison.InvariantCultureIgnoreCase);
+                        // "SSPI", "true" or "yes", in any case, turn Windows authentication on.
+                        ProductUseWindowsAuthentication = keyValue[1].Equals("SSPI", StringComparison.InvariantCultureIgnoreCase) || keyValue[1].Equals("true", StringComparison.InvariantCultureIgnoreCase) || keyValue[1].Equals("yes", StringComparison.InvariantCultureIgnoreCase);
                     }
 
                 }

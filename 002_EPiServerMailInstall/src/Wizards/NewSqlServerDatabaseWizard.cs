@@ -33,8 +33,7 @@ namespace EPiServer.Mail.Install.Wizards
         public NewSqlServerDatabaseWizard()
         {
             _helper = new SqlServerWizardHelper(this);
-            // Starts with Windows authentication for the product login. PreShow does not copy this
-            // flag to the page, so the page's own default applies until PostShow reads it back.
+            // Starts with Windows authentication for the product login; PreShow passes it to the page.
             _helper.ProductUseWindowsAuthentication = true;
             Title = MailResources.NewSqlServerDatabaseWizardTitle;
             TypeOfWizard = WizardType.Install;
@@ -49,9 +48,9 @@ namespace EPiServer.Mail.Install.Wizards
             get
             {
                 List<UniqueNameEntry> listEntries = new List<UniqueNameEntry>();
-                SqlServerDiscovery discovery = _helper.GetSqlDiscovery(DbConnectionUserType.Product);
+                SqlServerDiscovery discovery = _helper.GetSqlDiscovery(DbConnectionUserType.Installer);
                 // Treats a name as unique when no SQL Server login of that name exists. It checks
-                // through the connection used for the product login.
+                // through the installer's connection, because the product login may not exist yet.
                 IsUniqueNameDelegate isUniqueName = delegate(string name)
                                                                     {
                                                                         try
@@ -115,6 +114,7 @@ namespace EPiServer.Mail.Install.Wizards
             _sqlServerControl.InstallerUseWindowsAuthentication = _helper.InstallerUseWindowsAuthentication;
             _sqlServerControl.InstallerLoginName = _helper.InstallerDatabaseLoginName;
             _sqlServerControl.InstallerLoginPassword = _helper.InstallerDatabaseLoginPassword;
+            _sqlServerControl.ProductUseWindowsAuthentication = _helper.ProductUseWindowsAuthentication;
             _sqlServerControl.ProductLoginPassword = _helper.ProductDatabaseLoginPassword;
             _sqlServerControl.ProductName = MailResources.ProductName;
             Pages.Add(_sqlServerControl);
@@ -198,14 +198,14 @@ namespace EPiServer.Mail.Install.Wizards
         }
 
         /// <summary>
-        /// Pushes names derived from the seed into the pages. It also stores the seed-expanded
-        /// administrator name back, so the seed is resolved only once.
+        /// Pushes names derived from the seed into the pages, the administrator name included;
+        /// the stored name keeps the seed, so later seed changes apply.
         /// </summary>
         protected virtual void SetVariableValues()
         {
             _sqlServerControl.DatabaseName = _helper.DatabaseName;
             _sqlServerControl.ProductLoginName = _helper.ProductDatabaseLoginName;
-            _adminUserName.Value = this.AdminUserName;
+            _dbUserControl.DatabaseUserName = this.AdminUserName;
         }
 
         protected override void MakeValuesUnique()

@@ -266,8 +266,9 @@ namespace EPiServer.Mail.Install.Wizards
         {
             _sqlServerControl.DatabaseName = _sqlHelper.DatabaseName;
             _sqlServerControl.ProductLoginName = _sqlHelper.ProductDatabaseLoginName;
-            // Stores the seed-expanded name so later seed changes start from the resolved value.
-            _adminUserName.Value = AdminUserName;
+            // The seed-expanded name goes to the page; the stored name keeps the seed, so later
+            // seed changes apply.
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         protected override void MakeValuesUnique()
