@@ -2,4 +2,4 @@
 # Lists the schema files in the order they load: the stand-ins' first, then the modules'.
 cd "$(dirname "$0")/.."
 ls stubs/*/sql/*.sql
-ls [0-9]*/sql/*.sql
+ls */sql/*.sql

@@ -14,16 +14,16 @@ layout() { # <web root> <database> <broker port>
   cp "$bin"/*.dll "$root/bin/"
   sed "s/Database=episerver;/Database=$2;/; s|/tmp/episerver-site-8080|$(dirname "$root")|; s/127.0.0.1:8081/127.0.0.1:$3/g" "$bin/CmsSite.dll.config" > "$root/web.config"
   # Each module's markup at the virtual path its code uses.
-  mkdir -p "$root/SampleSource" && cp 006_EPiServerMailSampleSource/src/*.as?x "$root/SampleSource/"
-  mkdir -p "$root/DalviNex" && cp 004_EPiServerMailSourcesDalviNex/src/Web/*.ascx "$root/DalviNex/"
+  mkdir -p "$root/SampleSource" && cp EPiServer.Mail.SampleSource/src/*.as?x "$root/SampleSource/"
+  mkdir -p "$root/DalviNex" && cp EPiServer.Mail.Sources.DalviNex/src/Web/*.ascx "$root/DalviNex/"
   # The host's own pages: the edit panel, page template, search pages, mail core and CMS UI pages.
   cp stubs/CmsSite/*.aspx "$root/"
   for folder in Community EPiServerMail UI Util; do cp -r "stubs/CmsSite/$folder" "$root/"; done
   find "$root" -name "*.cs" -delete
-  mkdir -p "$root/EPiServerMail/PlugIns" && cp 001_EPiServerMailCoreEP/src/Web/*.ascx "$root/EPiServerMail/PlugIns/"
-  cp -r 001_EPiServerMailCoreEP/Images "$root/EPiServerMail/"
-  cp 003_EPiServerMailSourcesTalriLio/CommunitySource.config "$root/"
-  mkdir -p "$root/lang" && cp [0-9]*/lang/*.xml "$root/lang/"
+  mkdir -p "$root/EPiServerMail/PlugIns" && cp EPiServer.Mail.Core.EP/src/Web/*.ascx "$root/EPiServerMail/PlugIns/"
+  cp -r EPiServer.Mail.Core.EP/Images "$root/EPiServerMail/"
+  cp EPiServer.Mail.Sources.TalriLio/CommunitySource.config "$root/"
+  mkdir -p "$root/lang" && cp */lang/*.xml "$root/lang/"
 }
 
 serve() { # <database> <port>

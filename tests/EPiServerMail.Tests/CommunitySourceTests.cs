@@ -11,7 +11,7 @@ using Xunit;
 
 namespace EPiServerMail.Tests
 {
-    /// <summary>The community recipient sources (003 TalriLio, 004 DalviNex) and the save-search controls.</summary>
+    /// <summary>The community recipient sources (TalriLio, DalviNex) and the save-search controls.</summary>
     [Collection("Database")]
     public class CommunitySourceTests : IClassFixture<ServedSite>
     {

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace EPiServerMail.Tests
 {
-    /// <summary>Composing and sending a mailing from a CMS page (001's compose tab), and the "EPiServer CMS" mail source control.</summary>
+    /// <summary>Composing and sending a mailing from a CMS page (the edit-panel plug-in's compose tab), and the "EPiServer CMS" mail source control.</summary>
     [Collection("Database")]
     public class ComposeTests : IClassFixture<ServedSite>
     {

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace EPiServerMail.Tests
 {
-    /// <summary>The CMS edit-panel plug-in (001) in the host's edit panel, and CMSContentSourceHandler.</summary>
+    /// <summary>The CMS edit-panel plug-in in the host's edit panel, and CMSContentSourceHandler.</summary>
     [Collection("Database")]
     public class EditPanelTests : IClassFixture<ServedSite>
     {

@@ -14,7 +14,7 @@ using Xunit;
 namespace EPiServerMail.Tests
 {
     /// <summary>
-    /// The installer's wizards (002), run by the installer host's stand-in (WizardFrame) over
+    /// The installer's wizards, run by the installer host's stand-in (WizardFrame) over
     /// sites made here; needs an X display (DISPLAY) and MONO_IOMAP=all for the bin\ paths.
     /// </summary>
     [Collection("Wizards")]

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace EPiServerMail.Tests
 {
-    /// <summary>The log service (008) run as its users run it: console debug and file modes, under mono-service, without configuration.</summary>
+    /// <summary>The log service run as its users run it: console debug and file modes, under mono-service, without configuration.</summary>
     public class LogServiceTests : IDisposable
     {
         private const string Exe = "EPiServer.Log.Service.exe";

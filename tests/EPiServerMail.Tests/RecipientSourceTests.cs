@@ -109,8 +109,8 @@ namespace EPiServerMail.Tests
         }
 
         [Theory]
-        [InlineData("F05111FB-D850-4EC8-ACB0-5E1A66DC81C8", "spEPiServerMailSampleRecipientSourceUpdateSubscribed", "UPDATE tblEPiServerMailSampleRecipientSourceSubscriptions SET blnSubscribed = NOT blnSubscribed", "007_EPiServerMailSourcesSampleSource/sql/SampleSource.sql")]
-        [InlineData("70B89FBE-3224-4BF6-B978-BF684C6087FB", "spEPiServerMailSetEPiServerRecipientUnsubscribed", "INSERT INTO tblEPiServerMailEPiServerRecipientUnsubscribed SELECT unqID FROM tblCMSUser", "009_EPiServerMailSourcesEPiServerSou/sql/EPiServerSource.sql")]
+        [InlineData("F05111FB-D850-4EC8-ACB0-5E1A66DC81C8", "spEPiServerMailSampleRecipientSourceUpdateSubscribed", "UPDATE tblEPiServerMailSampleRecipientSourceSubscriptions SET blnSubscribed = NOT blnSubscribed", "EPiServer.Mail.Sources.SampleSource/sql/SampleSource.sql")]
+        [InlineData("70B89FBE-3224-4BF6-B978-BF684C6087FB", "spEPiServerMailSetEPiServerRecipientUnsubscribed", "INSERT INTO tblEPiServerMailEPiServerRecipientUnsubscribed SELECT unqID FROM tblCMSUser", "EPiServer.Mail.Sources.EPiServerSource/sql/EPiServerSource.sql")]
         public void AFailingUnsubscribeRollsBackAndReachesTheCaller(string sourceId, string procedure, string change, string schemaFile)
         {
             IRecipientSource source = EPiServerMailModule.GetRecipientSource(new Guid(sourceId));
