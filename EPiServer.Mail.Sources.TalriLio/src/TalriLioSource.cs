@@ -132,11 +132,9 @@ namespace EPiServer.Mail.Sources.TalriLio
 
         public Recipient GetRecipient(Guid guid)
         {
-            RecipientContainerCollection containers = GetAllRecipientContainers();
-
             // The query does not depend on the container, so the first container that yields a
             // user wins, and that user is attributed to it.
-            foreach (RecipientContainer container in containers)
+            foreach (RecipientContainer container in GetAllRecipientContainers())
             {
                 UserQuery query = new UserQuery();
                 StringCriterion criterion = new StringCriterion();
@@ -147,8 +145,7 @@ namespace EPiServer.Mail.Sources.TalriLio
 
                 if (users.Count > 0)
                 {
-                    IUser user = users[0];
-                    return GetRecipient(user, container);
+                    return GetRecipient(users[0], container);
                 }
             }
 
@@ -217,8 +214,7 @@ namespace EPiServer.Mail.Sources.TalriLio
 
         public RecipientContainer GetRecipientContainer(Guid guid)
         {
-            RecipientContainerCollection containers = GetAllRecipientContainers();
-            foreach (RecipientContainer container in containers)
+            foreach (RecipientContainer container in GetAllRecipientContainers())
             {
                 if (guid == container.ID)
                 {
@@ -231,8 +227,7 @@ namespace EPiServer.Mail.Sources.TalriLio
 
         public RecipientContainer GetRecipientContainer(string name)
         {
-            RecipientContainerCollection containers = GetAllRecipientContainers();
-            foreach (RecipientContainer container in containers)
+            foreach (RecipientContainer container in GetAllRecipientContainers())
             {
                 if (name == container.Name)
                 {
@@ -305,8 +300,7 @@ namespace EPiServer.Mail.Sources.TalriLio
             // A member without a stored mail Guid yields null, and callers must skip it.
             if (mailGuid != null)
             {
-                Recipient r = new Recipient(new Guid(mailGuid), user.EMail, subscriberOptingOut, container.ID, attributes);
-                return r;
+                return new Recipient(new Guid(mailGuid), user.EMail, subscriberOptingOut, container.ID, attributes);
             }
 
             return null;
@@ -316,11 +310,11 @@ namespace EPiServer.Mail.Sources.TalriLio
         {
             UserQuery query = new UserQuery();
 
-            BooleanCriterion criterion2 = new BooleanCriterion();
-            criterion2.Value = true;
+            BooleanCriterion criterion = new BooleanCriterion();
+            criterion.Value = true;
 
-            query[m_subscriptionUserAttributeName] = criterion2;
-            int totalItems = 0;
+            query[m_subscriptionUserAttributeName] = criterion;
+            int totalItems;
             // A page of size 1 is fetched only to read the total count. The site argument does not
             // filter it, so every container shows the same count.
             CommunitySystem.CurrentContext.DefaultSecurity.GetQueryResult(query, 1, 1, out totalItems);
