@@ -12,7 +12,7 @@ namespace EPiServer.Mail.Sources.TalriLio.Configuration
         {
             get
             {
-                return GetInstance("episerver.mail.communitysource") as CommunitySourceSection;
+                return GetInstance("episerver.mail.communitysource");
             }
         }
 
@@ -41,9 +41,7 @@ namespace EPiServer.Mail.Sources.TalriLio.Configuration
 
         public new static CommunitySourceSection GetInstanceFromEmbeddedAssemblyConfig(Assembly assembly, string configName)
         {
-            CommunitySourceSection section = GetInstanceFromEmbeddedAssemblyConfig(assembly, configName, "episerver.mail.communitysource") as CommunitySourceSection;
-
-            return section;
+            return GetInstanceFromEmbeddedAssemblyConfig(assembly, configName, "episerver.mail.communitysource");
         }
 
         protected override void OnPostInit()
