@@ -505,7 +505,7 @@ namespace EPiServer.Mail.Core.EP.Web
                     IRecipientSource s = EPiServerMailModule.GetRecipientSource(new Guid(dropDownListSources.SelectedValue));
 
                     // get the recipient container that was previously stored in the DataSource field
-                    RecipientContainer c = (RecipientContainer)s.GetRecipientContainer(new Guid(dropDownListRecipients.SelectedValue));
+                    RecipientContainer c = s.GetRecipientContainer(new Guid(dropDownListRecipients.SelectedValue));
                     // BuildMessage fetches the page HTML again instead of using the hidden field.
                     m_message = this.BuildMessage(c);
 
@@ -571,7 +571,7 @@ namespace EPiServer.Mail.Core.EP.Web
                 }
 
                 IRecipientSource s = EPiServerMailModule.GetRecipientSource(new Guid(dropDownListSources.SelectedValue));
-                RecipientContainer c = (RecipientContainer)s.GetRecipientContainer(new Guid(dropDownListRecipients.SelectedValue));
+                RecipientContainer c = s.GetRecipientContainer(new Guid(dropDownListRecipients.SelectedValue));
                 m_message = this.BuildMessage(c);
 
                 if (m_message != null)
@@ -867,7 +867,7 @@ namespace EPiServer.Mail.Core.EP.Web
             if (CurrentPage == null || CurrentPage.PageLink == null || CurrentPage.PendingPublish)
                 return "";
 
-            EPiServer.Core.PageData pd = (EPiServer.Core.PageData)EPiServer.DataFactory.Instance.GetPage(CurrentPage.PageLink);
+            EPiServer.Core.PageData pd = EPiServer.DataFactory.Instance.GetPage(CurrentPage.PageLink);
 
             // The absolute URL combines the scheme and host of the current request with the page's
             // static link. The preferred content language is added so that the right language
