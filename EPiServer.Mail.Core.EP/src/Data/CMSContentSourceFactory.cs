@@ -58,8 +58,7 @@ namespace EPiServer.Mail.Core.EP.Data
             {
                 if (dr.Read())
                 {
-                    int pageId = dr.GetInt32(0);                    
-                    retVal = new PageReference(pageId);
+                    retVal = new PageReference(dr.GetInt32(0));
                 }
             }
             return retVal;

@@ -200,8 +200,7 @@ namespace EPiServer.Mail.Core.EP.Web
             if((ScriptManager.GetCurrent(Page) == null))
             {
                 // Generate a script manager.
-                ScriptManager sm = new ScriptManager() {AsyncPostBackTimeout=600};
-                phScriptManager.Controls.Add(sm);
+                phScriptManager.Controls.Add(new ScriptManager() {AsyncPostBackTimeout=600});
             }
         }
         
@@ -842,9 +841,7 @@ namespace EPiServer.Mail.Core.EP.Web
 
             if (user != null)
             {
-                EPiServer.Common.Security.IModuleAccessRights moduleAccess = user.GetTotalModuleAccessRights(EPiServerMailModule.Instance.UniqueName);
-
-                if (!moduleAccess.Read)
+                if (!user.GetTotalModuleAccessRights(EPiServerMailModule.Instance.UniqueName).Read)
                     AdministrationUtils.AccessDenied();
 
                 // checks that the module is used with saas, and 
@@ -908,11 +905,8 @@ namespace EPiServer.Mail.Core.EP.Web
 
         private Message BuildMessage(RecipientContainer rc)
         {
-            string html = "";
-            string text = "";
-
-            html = this.GetPageHTML(CurrentPage.PageLink);
-            text = textBoxTextSource.Text;
+            string html = this.GetPageHTML(CurrentPage.PageLink);
+            string text = textBoxTextSource.Text;
 
             if (text == null)
                 text = "";
@@ -944,11 +938,10 @@ namespace EPiServer.Mail.Core.EP.Web
             // constructor without a date is used.
             if (radioButtonScheduleSend.Checked)
             {
-                DateTime dt = ((EPiServer.Mail.Core.Web.DateTimePicker)dateTimePickerSchedule).SelectedDate;
                 msg = new Message(textBoxSubject.Text, text, html,
                         rc,
                         textBoxSenderAddress.Text, textBoxSenderName.Text,
-                        dt,
+                        ((EPiServer.Mail.Core.Web.DateTimePicker)dateTimePickerSchedule).SelectedDate,
                         checkBoxAddParametersToRedirectedLinks.Checked, category, SiteHandler.Instance.CurrentSite);                                       
             }
             else

@@ -82,8 +82,7 @@ namespace EPiServer.Mail.Core.EP.Web
 
 			if(user != null)
 			{
-                IModuleAccessRights access = user.GetTotalModuleAccessRights(EPiServerMailModule.Instance.UniqueName);
-                if (!access.Read)
+                if (!user.GetTotalModuleAccessRights(EPiServerMailModule.Instance.UniqueName).Read)
                     returnVal = false;
 
                 if (EPiServerMailModule.Settings.SaaSMode)
