@@ -119,9 +119,9 @@ namespace EPiServer.Mail.Core.EP.Web
 			xAxisTitle.Position = TitlePosition.Bottom;
 			chartTrends.Titles.Add(xAxisTitle);
 			
-            ChartTitle yAxixTitle = new ChartTitle(GlobalizationHandler.Instance.GetTranslation("EPiServer.Mail.CMSContentSource.labelQuantity"));
-			yAxixTitle.Position = TitlePosition.Left;
-			chartTrends.Titles.Add(yAxixTitle);
+            ChartTitle yAxisTitle = new ChartTitle(GlobalizationHandler.Instance.GetTranslation("EPiServer.Mail.CMSContentSource.labelQuantity"));
+			yAxisTitle.Position = TitlePosition.Left;
+			chartTrends.Titles.Add(yAxisTitle);
 
             Axis yAxis = chartTrends.CoordinateSystem.YAxis;
             // Unit steps on the Y axis suit whole-number counts such as openings or bounces.
@@ -158,12 +158,12 @@ namespace EPiServer.Mail.Core.EP.Web
 		/// </summary>
 		private void FillChart(MessageCollection messageCollection, int trendMode)
 	    {
-            ArrayList dateArr = new ArrayList();
+            ArrayList mailNumberArr = new ArrayList();
             ArrayList countArr = new ArrayList();
 
     		for (int i = 0; i < messageCollection.Count; i++) 
     		{
-    			dateArr.Add(i + 1);					
+    			mailNumberArr.Add(i + 1);					
 				switch (trendMode)
 				{
 				    case 1:
@@ -184,7 +184,7 @@ namespace EPiServer.Mail.Core.EP.Web
 				}
     			
     		}
-            chartTrends.DefineValue("x", dateArr);
+            chartTrends.DefineValue("x", mailNumberArr);
             chartTrends.DefineValue("y", countArr);
 
 	    }
