@@ -120,8 +120,7 @@ namespace EPiServer.Mail.Sources.EPiServerSource
                     // Column layout from the procedure: 0 unsubscribed flag, 1 recipient id, 2
                     // email address, 3 first name, 4 last name. GetString(2) throws if the address
                     // is NULL.
-                    Recipient recipient = new Recipient(reader.GetGuid(1), reader.GetString(2), reader.GetBoolean(0), m_allId, attributes);
-                    return recipient;
+                    return new Recipient(reader.GetGuid(1), reader.GetString(2), reader.GetBoolean(0), m_allId, attributes);
                 }
                 return null;
             }
@@ -169,8 +168,7 @@ namespace EPiServer.Mail.Sources.EPiServerSource
 
                         // Every recipient is tagged with the "all users" container id, since that
                         // is the only container this source has.
-                        Recipient recipient = new Recipient(reader.GetGuid(1), reader.GetString(2), reader.GetBoolean(0), m_allId, attributes);
-                        recipients.Add(recipient);
+                        recipients.Add(new Recipient(reader.GetGuid(1), reader.GetString(2), reader.GetBoolean(0), m_allId, attributes));
                     }
                 }
             }
