@@ -186,8 +186,8 @@ namespace EPiServer.Mail.Sources.EPiServerSource
         {
             // InTransaction true means a caller already owns a transaction; this method then
             // neither begins, commits nor rolls back, leaving that to the caller.
-            bool useAutoCommit = DatabaseHandler.Instance.InTransaction;
-            if (!useAutoCommit)
+            bool alreadyInTransaction = DatabaseHandler.Instance.InTransaction;
+            if (!alreadyInTransaction)
             {
                 DatabaseHandler.Instance.BeginTransaction();
             }
@@ -196,7 +196,7 @@ namespace EPiServer.Mail.Sources.EPiServerSource
                 // Writes the flag for recipient.ID regardless of which container the recipient
                 // came from; passing false clears an earlier unsubscription.
                 DatabaseHandler.Instance.ExecuteNonQuery(true, "spEPiServerMailSetEPiServerRecipientUnsubscribed", recipient.ID, isUnsubscribed);
-                if (!useAutoCommit)
+                if (!alreadyInTransaction)
                 {
                     DatabaseHandler.Instance.Commit();
                 }
@@ -205,7 +205,7 @@ namespace EPiServer.Mail.Sources.EPiServerSource
             {
                 // Rolls back only the transaction begun here, then rethrows so the caller still
                 // sees the failure.
-                if (!useAutoCommit)
+                if (!alreadyInTransaction)
                 {
                     DatabaseHandler.Instance.Rollback();
                 }
