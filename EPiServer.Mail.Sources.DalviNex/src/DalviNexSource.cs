@@ -199,14 +199,14 @@ namespace EPiServer.Mail.Sources.DalviNex
 
         #region ConstructRecipient and ConstructRecipientContainer
 		/// <summary>
-		/// The reader must have these columns in order: id, email, HTML flag, container id, given
+		/// The reader must have these columns in order: id, email, unsubscribed flag, container id, given
 		/// name, surname, alias, user id, username.
 		/// </summary>
 		private Recipient ConstructRecipient(DbDataReader reader)
 		{
 			Guid id = reader.GetGuid(0);
 			string email = reader.GetString(1);
-			bool isHtmlRecipient = reader.GetBoolean(2);
+			bool isUnsubscribed = reader.GetBoolean(2);
 			Guid containerId = reader.GetGuid(3);
 			string givenname;
 
@@ -239,7 +239,7 @@ namespace EPiServer.Mail.Sources.DalviNex
 			attributes.Add(new Core.Attribute("User ID", userId.ToString()));
             attributes.Add(new Core.Attribute("Username", username));
 
-            return new Recipient(id, email, isHtmlRecipient, containerId, attributes);
+            return new Recipient(id, email, isUnsubscribed, containerId, attributes);
 		}
 
 		private RecipientContainer ConstructRecipientContainer(DbDataReader reader)
