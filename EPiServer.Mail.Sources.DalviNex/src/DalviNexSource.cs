@@ -54,13 +54,12 @@ namespace EPiServer.Mail.Sources.DalviNex
 		}
         
         /// <summary>
-        /// If the container is not one of this source's containers, csrc becomes null and
-        /// GetRecipientsInternal fails.
+        /// If the container is not one of this source's containers, GetRecipientsInternal gets
+        /// null and fails.
         /// </summary>
         public RecipientCollection GetRecipients(RecipientContainer container)
         {
-            DalviNexRecipientContainer csrc = container as DalviNexRecipientContainer;
-            return GetRecipientsInternal(csrc);
+            return GetRecipientsInternal(container as DalviNexRecipientContainer);
         }
 
 		public void UnsubscribeRecipient(Recipient recipient, bool isUnsubscribed)
@@ -176,8 +175,7 @@ namespace EPiServer.Mail.Sources.DalviNex
                     }
                     else if (query is Community.Club.Queries.ClubQuery)
                     {
-                        ClubCollection clubs = new ClubCollection();
-                        clubs = QueryHandler.Instance.GetQueryResult<Community.Club.Club, ClubCollection>(query, m_explicitCacheTime, 1, int.MaxValue, out total);
+                        ClubCollection clubs = QueryHandler.Instance.GetQueryResult<Community.Club.Club, ClubCollection>(query, m_explicitCacheTime, 1, int.MaxValue, out total);
 
                         users = GetClubsUsers(clubs);
                     }
@@ -284,7 +282,7 @@ namespace EPiServer.Mail.Sources.DalviNex
 			{
 				// Every load of a dynamic list runs its query once more just to get a count, and
 				// for clubs it also loads every member.
-				numOfRecipients = this.GetRecipientCountForDynamicList(query);
+				numOfRecipients = GetRecipientCountForDynamicList(query);
 			}
 
 			string[] attributeNames = new string[] { "Given name", "Surname", "Alias", "User ID", "Username"};
