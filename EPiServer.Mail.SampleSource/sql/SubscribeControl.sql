@@ -1,4 +1,4 @@
--- The subscribe page's procedures over SampleSource's tables (007).
+-- The subscribe page's procedures over SampleSource's tables.
 SET check_function_bodies = false;
 
 -- Columns: 0 subscriber ID, 1 given name, 2 surname, 3 e-mail.

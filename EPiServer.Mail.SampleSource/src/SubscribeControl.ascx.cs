@@ -44,8 +44,7 @@ namespace EPiServer.Mail.SampleSource
         private void BindNewsletters()
         {
             DatabaseHandler dh = DatabaseHandler.Instance;
-                        string sql = "spEPiServerMailSampleRecipientSourceGetMailingLists";
-                        using (DbDataReader dr = dh.GetReader(sql, 1, int.MaxValue, null))
+            using (DbDataReader dr = dh.GetReader("spEPiServerMailSampleRecipientSourceGetMailingLists", 1, int.MaxValue, null))
             {
 
                 this.cblMailingLists.Items.Clear();
@@ -68,8 +67,7 @@ namespace EPiServer.Mail.SampleSource
         {
             int subscriberID = 0;
             DatabaseHandler dh = DatabaseHandler.Instance;
-                        string sql = "spEPiServerMailSampleRecipientSourceGetSubscribersByEmail";
-                        using (DbDataReader dr = dh.GetReader(sql, email))
+            using (DbDataReader dr = dh.GetReader("spEPiServerMailSampleRecipientSourceGetSubscribersByEmail", email))
             {
                 if (dr.Read())
                 {
@@ -85,9 +83,7 @@ namespace EPiServer.Mail.SampleSource
             // all mailing lists the user belongs to
             if (subscriberID > 0)
             {
-                dh = DatabaseHandler.Instance;
-                                string sql3 = "spEPiServerMailSampleRecipientSourceGetSubscriptionsBySubscriberID";
-                                using (DbDataReader dr3 = dh.GetReader(sql3, subscriberID))
+                using (DbDataReader dr3 = dh.GetReader("spEPiServerMailSampleRecipientSourceGetSubscriptionsBySubscriberID", subscriberID))
                 {
                     while (dr3.Read())
                     {
@@ -135,16 +131,13 @@ namespace EPiServer.Mail.SampleSource
         private void DoUnsubscribe(string email)
         {
             DatabaseHandler dh = DatabaseHandler.Instance;
-                        string sql = "spEPiServerMailSampleRecipientSourceGetSubscribersByEmail";
-                        using (DbDataReader dr = dh.GetReader(sql, email))
+            using (DbDataReader dr = dh.GetReader("spEPiServerMailSampleRecipientSourceGetSubscribersByEmail", email))
             {
                 while (dr.Read())
                 {
                     int subscriberID = dr.GetInt32(0);
 
-                    dh = DatabaseHandler.Instance;
-                                        string sql2 = "spEPiServerMailSampleRecipientSourceRemoveSubscriber";
-                                        dh.ExecuteNonQuery(sql2, subscriberID);
+                    dh.ExecuteNonQuery("spEPiServerMailSampleRecipientSourceRemoveSubscriber", subscriberID);
                 }
             }
         }
@@ -170,8 +163,7 @@ namespace EPiServer.Mail.SampleSource
             
             // insert mailing recipient detail
             DatabaseHandler dh = DatabaseHandler.Instance;
-                        string sql = "spEPiServerMailSampleRecipientSourceAddSubscriber";
-                        int subscriberID = Convert.ToInt32(dh.GetScalar(sql, givenName, surname, email));
+            int subscriberID = Convert.ToInt32(dh.GetScalar("spEPiServerMailSampleRecipientSourceAddSubscriber", givenName, surname, email));
 
             // insert subscriber's mailing list subscription records
             foreach(ListItem li in this.cblMailingLists.Items)
@@ -184,9 +176,7 @@ namespace EPiServer.Mail.SampleSource
 
                         subscriptionNames.Add(li.Text);
 
-                        dh = DatabaseHandler.Instance;
-                                                string sql2 = "spEPiServerMailSampleRecipientSourceAddSubscription";
-                                                dh.ExecuteNonQuery(sql2, subscriberID, mailingListID);
+                        dh.ExecuteNonQuery("spEPiServerMailSampleRecipientSourceAddSubscription", subscriberID, mailingListID);
                     }
                     catch (FormatException) { }  
                 }

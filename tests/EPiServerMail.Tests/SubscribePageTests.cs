@@ -8,7 +8,7 @@ using Xunit;
 
 namespace EPiServerMail.Tests
 {
-    /// <summary>The sample subscribe page (006), served by the host site.</summary>
+    /// <summary>The sample subscribe page, served by the host site.</summary>
     [Collection("Database")]
     public class SubscribePageTests : IClassFixture<ServedSite>
     {
