@@ -236,14 +236,14 @@ namespace EPiServer.Mail.Sources.SampleSource
         /// </summary>
         private Recipient ConstructRecipient(DbDataReader reader)
         {
-            string name = !reader.IsDBNull(1) ? reader.GetString(1) : "";
-            string personal = !reader.IsDBNull(2) ? reader.GetString(2) : "";
+            string givenName = !reader.IsDBNull(1) ? reader.GetString(1) : "";
+            string surname = !reader.IsDBNull(2) ? reader.GetString(2) : "";
 
             AttributeCollection attributes = new AttributeCollection();
             // These attribute names must match the names announced for each container in
             // ConstructRecipientContainer.
-            attributes.Add(new Core.Attribute("Givenname", name));
-            attributes.Add(new Core.Attribute("Surname", personal));
+            attributes.Add(new Core.Attribute("Givenname", givenName));
+            attributes.Add(new Core.Attribute("Surname", surname));
 
             return new Recipient(reader.GetGuid(5), reader.GetString(3), reader.GetBoolean(4), reader.GetGuid(6), attributes);
         }
