@@ -10,7 +10,7 @@ using Xunit;
 
 namespace EPiServerMail.Tests
 {
-    /// <summary>SampleSource (007) and EPiServerSource (009), loaded through the mail core's registry.</summary>
+    /// <summary>SampleSource and EPiServerSource, loaded through the mail core's registry.</summary>
     [Collection("Database")]
     public class RecipientSourceTests
     {
