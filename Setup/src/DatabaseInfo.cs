@@ -10,10 +10,10 @@ namespace Setup
         /// <summary>
         /// A missing registry value becomes an empty name, which makes IsInstalled false.
         /// </summary>
-        public static DatabaseInfo Create(string restryPath, string instanceType, bool isx64)
+        public static DatabaseInfo Create(string registryPath, string instanceType, bool isx64)
         {
             return new DatabaseInfo( 
-                SystemInfo.TryGetRegistryValue<string>(restryPath, instanceType, ""),
+                SystemInfo.TryGetRegistryValue<string>(registryPath, instanceType, ""),
                 instanceType, isx64);
         }
 
@@ -30,7 +30,7 @@ namespace Setup
         /// <summary>
         /// Caches the service lookup so the service list is enumerated at most once per instance.
         /// </summary>
-        private bool? _isRunning = null;
+        private bool? _isRunning;
 
         /// <param name="instanceName">Name or file path to instance</param>
         public DatabaseInfo(string instanceName, string instanceType, bool? isx64)
@@ -129,11 +129,11 @@ namespace Setup
 
             // Connects to the default instance as "(local)" and to a named one as
             // "(local)\SQLEXPRESS", using the current Windows account.
-            var localConnectionString = isDefaultSqlInstance
+            var server = isDefaultSqlInstance
                       ? "(local)"
                       : @"(local)\" + InstanceType;
 
-            return string.Format(@"server={0};database=master;Integrated Security=true;Connection Timeout=10", localConnectionString);
+            return string.Format(@"server={0};database=master;Integrated Security=true;Connection Timeout=10", server);
         }
 
         public override string ToString()
