@@ -67,8 +67,7 @@ namespace Setup
                         // The message box blocks until the user closes it. The rethrow that
                         // follows then stops the loop, so services after the failing one are not
                         // touched.
-                        var shower = new ShowMessageDelegate(MessageBox.Show);
-                        shower(String.Format("The installation could not stop service '{0}'. This service must be stopped in order for the installation to succeed. Try stopping it manually and restart the installation.", svc.ServiceName),
+                        MessageBox.Show(String.Format("The installation could not stop service '{0}'. This service must be stopped in order for the installation to succeed. Try stopping it manually and restart the installation.", svc.ServiceName),
                                     Constants.messageBoxCaption,
                                     MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);

@@ -32,10 +32,9 @@ namespace Setup.Installers
 
         public override void Install(IDictionary stateSaver)
         {
-            var exists = ServiceExists();
             // The warning appears only when the service existed at the start and is gone now, not
             // when it was never installed.
-            if(!exists && _serviceExists)
+            if(!ServiceExists() && _serviceExists)
             {
                 _user.ShowMessage(
                     "EPiServer Scheduler Service was uninstalled, it is no longer required on upgraded sites."
