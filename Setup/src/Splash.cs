@@ -33,7 +33,7 @@ namespace Setup
             _installer.AfterInstall += (object sender, InstallEventArgs eArgs) =>
             {
                 statusLabel.Text = "Setup complete";
-                MessageBox.Show("EPiServer CMS has been successfully installed", Constants.messageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(Constants.setupComplete, Constants.messageBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Information);
             };
 
             // Each child step shows its ToString text before it starts.
