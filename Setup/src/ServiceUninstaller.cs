@@ -215,22 +215,21 @@ namespace Setup
 
         private ServiceController GetService()
         {
-            var services = ServiceController.GetServices();
-            foreach (var p in services)
+            foreach (var service in ServiceController.GetServices())
             {
-                if (p.ServiceName == _serviceName)
-                    return p;
+                if (service.ServiceName == _serviceName)
+                    return service;
             }
             return null;
         }
 
         private string GetExePath()
         {
-            using (RegistryKey HKCU = Registry.LocalMachine.OpenSubKey(String.Format("System\\CurrentControlSet\\Services\\{0}", _serviceName)))
+            using (RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(String.Format("System\\CurrentControlSet\\Services\\{0}", _serviceName)))
             {
                 // ImagePath is often quoted. The quotes are removed so that File.Exists and
                 // Path.GetDirectoryName get a plain path.
-                return HKCU.GetValue("ImagePath").ToString().Trim(new char[] { '"' });
+                return serviceKey.GetValue("ImagePath").ToString().Trim(new char[] { '"' });
             }
         }
 

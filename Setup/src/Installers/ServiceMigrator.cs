@@ -11,9 +11,8 @@ namespace Setup.Installers
         /// <param name="serviceName">Name of the service.</param>
         protected string GetServiceDirectory(string serviceName)
         {
-            var sysInfo = SystemInfo.Current;
             //Windows 64bits ($env:ProgramFiles (x86)) : C:\Program Files (x86)\EPiServer\Shared\Services
-            return Path.Combine(sysInfo.ProgramFiles32, @"EPiServer\Shared\Services\" + serviceName);
+            return Path.Combine(SystemInfo.Current.ProgramFiles32, @"EPiServer\Shared\Services\" + serviceName);
         }
     }
 
