@@ -3,7 +3,7 @@ using System.Configuration.Install; // Installer
 using System.Windows.Forms; // Form, Application
 
 using Setup; // UserInteraction, Settings
-using Setup.Forms; // LicenseForm, Splash
+using Setup.Forms; // LicenseForm
 using Setup.Installers; // MsiInstaller and the other installers
 
 namespace EPiServer.Business.Overlook.SetupBootstrapper
