@@ -16,29 +16,29 @@ namespace EPiServer.Mail.Install.Controls
     {
         private string _smtpServerAuthMode;
         private System.ComponentModel.IContainer components;
-        private System.Windows.Forms.GroupBox InstallerLoginGroupBox;
-        private System.Windows.Forms.GroupBox SQLServerGroupBox;
+        private System.Windows.Forms.GroupBox WebSiteGroupBox;
+        private System.Windows.Forms.GroupBox MailServerGroupBox;
         private System.Windows.Forms.TextBox MailServerPasswordTextBox;
         private System.Windows.Forms.Label MailServerPasswordLabel;
         private System.Windows.Forms.Label MailServerAccountLabel;
         private System.Windows.Forms.RadioButton MailServerNoneRadioButton;
         private System.Windows.Forms.RadioButton MailServerAuthLoginRadioButton;
         private System.Windows.Forms.ErrorProvider ErrorProvider;
-        private System.Windows.Forms.Label SQLServerPortLabel;
+        private System.Windows.Forms.Label MailServerPortLabel;
         private System.Windows.Forms.TextBox MailServerPortTextBox;
         private System.Windows.Forms.TextBox MailServerAccountTextBox;
         private System.Windows.Forms.RadioButton MailServerCramMD5Button;
         private System.Windows.Forms.Label MailServerAddressLabel;
         private System.Windows.Forms.TextBox MailServerAddressTextBox;
-        private System.Windows.Forms.Label label1;
-        private System.Windows.Forms.Label label2;
+        private System.Windows.Forms.Label MailServerAuthModeLabel;
+        private System.Windows.Forms.Label WebSiteUrlLabel;
         private System.Windows.Forms.TextBox WebSiteUrlTextBox;
-        private System.Windows.Forms.GroupBox groupBox1;
-        private System.Windows.Forms.Label label6;
-        private System.Windows.Forms.Label label7;
+        private System.Windows.Forms.GroupBox MailingFromGroupBox;
+        private System.Windows.Forms.Label MailingFromEmailLabel;
+        private System.Windows.Forms.Label MailingFromNameLabel;
         private System.Windows.Forms.TextBox MailingFromNameTextBox;
         private System.Windows.Forms.TextBox MailingFromEmailTextBox;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label EditorFromAddressLabel;
         private System.Windows.Forms.TextBox EditorFromAddressTextBox;
 
         public string SmtpServerAddress
@@ -235,17 +235,17 @@ namespace EPiServer.Mail.Install.Controls
 
         }
 
-        private void SmtpUserControl_Load(object sender, EventArgs e)
+        private void EPiServerMailEditorUserControl_Load(object sender, EventArgs e)
         {
 
         }
 
-        private void InstallerLoginGroupBox_Enter(object sender, EventArgs e)
+        private void WebSiteGroupBox_Enter(object sender, EventArgs e)
         {
 
         }
 
-        private void label2_Click(object sender, EventArgs e)
+        private void WebSiteUrlLabel_Click(object sender, EventArgs e)
         {
 
         }
@@ -270,7 +270,7 @@ namespace EPiServer.Mail.Install.Controls
 
         }
 
-        private void groupBox1_Enter(object sender, EventArgs e)
+        private void MailingFromGroupBox_Enter(object sender, EventArgs e)
         {
 
         }
@@ -298,9 +298,9 @@ namespace EPiServer.Mail.Install.Controls
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(EPiServerMailEditorUserControl));
-            this.InstallerLoginGroupBox = new System.Windows.Forms.GroupBox();
-            this.label3 = new System.Windows.Forms.Label();
-            this.label2 = new System.Windows.Forms.Label();
+            this.WebSiteGroupBox = new System.Windows.Forms.GroupBox();
+            this.EditorFromAddressLabel = new System.Windows.Forms.Label();
+            this.WebSiteUrlLabel = new System.Windows.Forms.Label();
             this.EditorFromAddressTextBox = new System.Windows.Forms.TextBox();
             this.WebSiteUrlTextBox = new System.Windows.Forms.TextBox();
             this.MailServerCramMD5Button = new System.Windows.Forms.RadioButton();
@@ -310,43 +310,43 @@ namespace EPiServer.Mail.Install.Controls
             this.MailServerPasswordTextBox = new System.Windows.Forms.TextBox();
             this.MailServerPasswordLabel = new System.Windows.Forms.Label();
             this.MailServerAccountLabel = new System.Windows.Forms.Label();
-            this.SQLServerGroupBox = new System.Windows.Forms.GroupBox();
-            this.label1 = new System.Windows.Forms.Label();
+            this.MailServerGroupBox = new System.Windows.Forms.GroupBox();
+            this.MailServerAuthModeLabel = new System.Windows.Forms.Label();
             this.MailServerAddressLabel = new System.Windows.Forms.Label();
             this.MailServerAddressTextBox = new System.Windows.Forms.TextBox();
-            this.SQLServerPortLabel = new System.Windows.Forms.Label();
+            this.MailServerPortLabel = new System.Windows.Forms.Label();
             this.MailServerPortTextBox = new System.Windows.Forms.TextBox();
             this.ErrorProvider = new System.Windows.Forms.ErrorProvider(this.components);
-            this.groupBox1 = new System.Windows.Forms.GroupBox();
-            this.label6 = new System.Windows.Forms.Label();
-            this.label7 = new System.Windows.Forms.Label();
+            this.MailingFromGroupBox = new System.Windows.Forms.GroupBox();
+            this.MailingFromEmailLabel = new System.Windows.Forms.Label();
+            this.MailingFromNameLabel = new System.Windows.Forms.Label();
             this.MailingFromNameTextBox = new System.Windows.Forms.TextBox();
             this.MailingFromEmailTextBox = new System.Windows.Forms.TextBox();
-            this.InstallerLoginGroupBox.SuspendLayout();
-            this.SQLServerGroupBox.SuspendLayout();
+            this.WebSiteGroupBox.SuspendLayout();
+            this.MailServerGroupBox.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.ErrorProvider)).BeginInit();
-            this.groupBox1.SuspendLayout();
+            this.MailingFromGroupBox.SuspendLayout();
             this.SuspendLayout();
             // 
-            // InstallerLoginGroupBox
+            // WebSiteGroupBox
             // 
-            resources.ApplyResources(this.InstallerLoginGroupBox, "InstallerLoginGroupBox");
-            this.InstallerLoginGroupBox.Controls.Add(this.label2);
-            this.InstallerLoginGroupBox.Controls.Add(this.WebSiteUrlTextBox);
-            this.InstallerLoginGroupBox.Name = "InstallerLoginGroupBox";
-            this.InstallerLoginGroupBox.TabStop = false;
-            this.InstallerLoginGroupBox.Enter += new System.EventHandler(this.InstallerLoginGroupBox_Enter);
+            resources.ApplyResources(this.WebSiteGroupBox, "WebSiteGroupBox");
+            this.WebSiteGroupBox.Controls.Add(this.WebSiteUrlLabel);
+            this.WebSiteGroupBox.Controls.Add(this.WebSiteUrlTextBox);
+            this.WebSiteGroupBox.Name = "WebSiteGroupBox";
+            this.WebSiteGroupBox.TabStop = false;
+            this.WebSiteGroupBox.Enter += new System.EventHandler(this.WebSiteGroupBox_Enter);
             // 
-            // label3
+            // EditorFromAddressLabel
             // 
-            resources.ApplyResources(this.label3, "label3");
-            this.label3.Name = "label3";
+            resources.ApplyResources(this.EditorFromAddressLabel, "EditorFromAddressLabel");
+            this.EditorFromAddressLabel.Name = "EditorFromAddressLabel";
             // 
-            // label2
+            // WebSiteUrlLabel
             // 
-            resources.ApplyResources(this.label2, "label2");
-            this.label2.Name = "label2";
-            this.label2.Click += new System.EventHandler(this.label2_Click);
+            resources.ApplyResources(this.WebSiteUrlLabel, "WebSiteUrlLabel");
+            this.WebSiteUrlLabel.Name = "WebSiteUrlLabel";
+            this.WebSiteUrlLabel.Click += new System.EventHandler(this.WebSiteUrlLabel_Click);
             // 
             // EditorFromAddressTextBox
             // 
@@ -407,28 +407,28 @@ namespace EPiServer.Mail.Install.Controls
             this.MailServerAccountLabel.Name = "MailServerAccountLabel";
             this.MailServerAccountLabel.Click += new System.EventHandler(this.MailServerAccountLabel_Click);
             // 
-            // SQLServerGroupBox
+            // MailServerGroupBox
             // 
-            resources.ApplyResources(this.SQLServerGroupBox, "SQLServerGroupBox");
-            this.SQLServerGroupBox.Controls.Add(this.MailServerNoneRadioButton);
-            this.SQLServerGroupBox.Controls.Add(this.label1);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerAuthLoginRadioButton);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerCramMD5Button);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerAccountTextBox);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerPasswordLabel);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerPasswordTextBox);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerAddressLabel);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerAccountLabel);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerAddressTextBox);
-            this.SQLServerGroupBox.Controls.Add(this.SQLServerPortLabel);
-            this.SQLServerGroupBox.Controls.Add(this.MailServerPortTextBox);
-            this.SQLServerGroupBox.Name = "SQLServerGroupBox";
-            this.SQLServerGroupBox.TabStop = false;
+            resources.ApplyResources(this.MailServerGroupBox, "MailServerGroupBox");
+            this.MailServerGroupBox.Controls.Add(this.MailServerNoneRadioButton);
+            this.MailServerGroupBox.Controls.Add(this.MailServerAuthModeLabel);
+            this.MailServerGroupBox.Controls.Add(this.MailServerAuthLoginRadioButton);
+            this.MailServerGroupBox.Controls.Add(this.MailServerCramMD5Button);
+            this.MailServerGroupBox.Controls.Add(this.MailServerAccountTextBox);
+            this.MailServerGroupBox.Controls.Add(this.MailServerPasswordLabel);
+            this.MailServerGroupBox.Controls.Add(this.MailServerPasswordTextBox);
+            this.MailServerGroupBox.Controls.Add(this.MailServerAddressLabel);
+            this.MailServerGroupBox.Controls.Add(this.MailServerAccountLabel);
+            this.MailServerGroupBox.Controls.Add(this.MailServerAddressTextBox);
+            this.MailServerGroupBox.Controls.Add(this.MailServerPortLabel);
+            this.MailServerGroupBox.Controls.Add(this.MailServerPortTextBox);
+            this.MailServerGroupBox.Name = "MailServerGroupBox";
+            this.MailServerGroupBox.TabStop = false;
             // 
-            // label1
+            // MailServerAuthModeLabel
             // 
-            resources.ApplyResources(this.label1, "label1");
-            this.label1.Name = "label1";
+            resources.ApplyResources(this.MailServerAuthModeLabel, "MailServerAuthModeLabel");
+            this.MailServerAuthModeLabel.Name = "MailServerAuthModeLabel";
             // 
             // MailServerAddressLabel
             // 
@@ -441,10 +441,10 @@ namespace EPiServer.Mail.Install.Controls
             this.MailServerAddressTextBox.Name = "MailServerAddressTextBox";
             this.MailServerAddressTextBox.TextChanged += new System.EventHandler(this.MailServerAddressTextBox_TextChanged);
             // 
-            // SQLServerPortLabel
+            // MailServerPortLabel
             // 
-            resources.ApplyResources(this.SQLServerPortLabel, "SQLServerPortLabel");
-            this.SQLServerPortLabel.Name = "SQLServerPortLabel";
+            resources.ApplyResources(this.MailServerPortLabel, "MailServerPortLabel");
+            this.MailServerPortLabel.Name = "MailServerPortLabel";
             // 
             // MailServerPortTextBox
             // 
@@ -455,26 +455,26 @@ namespace EPiServer.Mail.Install.Controls
             // 
             this.ErrorProvider.ContainerControl = this;
             // 
-            // groupBox1
+            // MailingFromGroupBox
             // 
-            resources.ApplyResources(this.groupBox1, "groupBox1");
-            this.groupBox1.Controls.Add(this.label6);
-            this.groupBox1.Controls.Add(this.label7);
-            this.groupBox1.Controls.Add(this.MailingFromNameTextBox);
-            this.groupBox1.Controls.Add(this.MailingFromEmailTextBox);
-            this.groupBox1.Name = "groupBox1";
-            this.groupBox1.TabStop = false;
-            this.groupBox1.Enter += new System.EventHandler(this.groupBox1_Enter);
+            resources.ApplyResources(this.MailingFromGroupBox, "MailingFromGroupBox");
+            this.MailingFromGroupBox.Controls.Add(this.MailingFromEmailLabel);
+            this.MailingFromGroupBox.Controls.Add(this.MailingFromNameLabel);
+            this.MailingFromGroupBox.Controls.Add(this.MailingFromNameTextBox);
+            this.MailingFromGroupBox.Controls.Add(this.MailingFromEmailTextBox);
+            this.MailingFromGroupBox.Name = "MailingFromGroupBox";
+            this.MailingFromGroupBox.TabStop = false;
+            this.MailingFromGroupBox.Enter += new System.EventHandler(this.MailingFromGroupBox_Enter);
             // 
-            // label6
+            // MailingFromEmailLabel
             // 
-            resources.ApplyResources(this.label6, "label6");
-            this.label6.Name = "label6";
+            resources.ApplyResources(this.MailingFromEmailLabel, "MailingFromEmailLabel");
+            this.MailingFromEmailLabel.Name = "MailingFromEmailLabel";
             // 
-            // label7
+            // MailingFromNameLabel
             // 
-            resources.ApplyResources(this.label7, "label7");
-            this.label7.Name = "label7";
+            resources.ApplyResources(this.MailingFromNameLabel, "MailingFromNameLabel");
+            this.MailingFromNameLabel.Name = "MailingFromNameLabel";
             // 
             // MailingFromNameTextBox
             // 
@@ -492,20 +492,20 @@ namespace EPiServer.Mail.Install.Controls
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.label3);
-            this.Controls.Add(this.groupBox1);
+            this.Controls.Add(this.EditorFromAddressLabel);
+            this.Controls.Add(this.MailingFromGroupBox);
             this.Controls.Add(this.EditorFromAddressTextBox);
-            this.Controls.Add(this.InstallerLoginGroupBox);
-            this.Controls.Add(this.SQLServerGroupBox);
+            this.Controls.Add(this.WebSiteGroupBox);
+            this.Controls.Add(this.MailServerGroupBox);
             this.Name = "EPiServerMailEditorUserControl";
-            this.Load += new System.EventHandler(this.SmtpUserControl_Load);
-            this.InstallerLoginGroupBox.ResumeLayout(false);
-            this.InstallerLoginGroupBox.PerformLayout();
-            this.SQLServerGroupBox.ResumeLayout(false);
-            this.SQLServerGroupBox.PerformLayout();
+            this.Load += new System.EventHandler(this.EPiServerMailEditorUserControl_Load);
+            this.WebSiteGroupBox.ResumeLayout(false);
+            this.WebSiteGroupBox.PerformLayout();
+            this.MailServerGroupBox.ResumeLayout(false);
+            this.MailServerGroupBox.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.ErrorProvider)).EndInit();
-            this.groupBox1.ResumeLayout(false);
-            this.groupBox1.PerformLayout();
+            this.MailingFromGroupBox.ResumeLayout(false);
+            this.MailingFromGroupBox.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
 
