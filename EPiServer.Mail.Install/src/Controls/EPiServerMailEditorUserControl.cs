@@ -164,10 +164,10 @@ namespace EPiServer.Mail.Install.Controls
             // Accepts dot-separated labels of word characters and hyphens, with an optional
             // trailing dot. For example "mail.example.org" and "mail." match, while "mail server"
             // and "host:25" do not.
-            System.Text.RegularExpressions.Regex premissiveHostname = new System.Text.RegularExpressions.Regex(@"^((?:[\w\-]+\.)*[\w\-]+\.?)$");
+            System.Text.RegularExpressions.Regex permissiveHostname = new System.Text.RegularExpressions.Regex(@"^((?:[\w\-]+\.)*[\w\-]+\.?)$");
 
             // The literal "smtp.example.com" is refused even though it matches the pattern.
-            if (!premissiveHostname.IsMatch(MailServerAddressTextBox.Text) || (MailServerAddressTextBox.Text.Equals("smtp.example.com")))
+            if (!permissiveHostname.IsMatch(MailServerAddressTextBox.Text) || (MailServerAddressTextBox.Text.Equals("smtp.example.com")))
             {
                 ErrorProvider.SetError(MailServerAddressTextBox, Properties.Resources.InvalidMailServer);
                 e.Error = true;
