@@ -177,7 +177,7 @@ namespace EPiServer.Mail.Install.Controls
 
                     // Connects with the installer's login, not the product login, using a timeout
                     // of 10.
-                    var sqlConnectionString = new EPiServer.Install.SqlServer.SqlServerConnectionFactory()
+                    var connectionFactory = new EPiServer.Install.SqlServer.SqlServerConnectionFactory()
                     {
                         ServerName = SQLServerName,
                         ServerPort = SQLServerPort,
@@ -190,7 +190,7 @@ namespace EPiServer.Mail.Install.Controls
 
                     try
                     {
-                        using (var conn = sqlConnectionString.CreateConnection())
+                        using (var conn = connectionFactory.CreateConnection())
                         {
                             var sqlCommand = conn.CreateCommand();
                             sqlCommand.CommandText = sb.ToString();
