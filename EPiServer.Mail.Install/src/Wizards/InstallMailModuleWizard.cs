@@ -44,7 +44,7 @@ namespace EPiServer.Mail.Install.Wizards
         {
             // Each upper bound uses 65535 for every trailing part so any build of major version 3
             // or 4 at or above the start is accepted.
-            VersionRange CommunityVersions = new VersionRange("3.2", "3.65535.65535.65535");
+            VersionRange communityVersions = new VersionRange("3.2", "3.65535.65535.65535");
             VersionRange mailVersions = new VersionRange("4.4", "4.65535.65535.65535");
             _selectSiteControl = new SelectSiteControl(this);
             // This is overwritten on the next line, so the wizard property decides.
@@ -53,7 +53,7 @@ namespace EPiServer.Mail.Install.Wizards
             _selectSiteControl.ProductName = ResourcesClass.ProductName;
             // A site is listed only when both the Mail assembly (4.4 and up) and the Community
             // assembly (3.2 and up) are present in its bin folder.
-            _selectSiteControl.ShouldListApplication = (app) => WebServerTreeView.MatchAssembly(Path.Combine(app.PhysicalPath, "bin\\EPiServer.Mail.Core.dll"), mailVersions.StartVersion, mailVersions.EndVersion) && WebServerTreeView.MatchAssembly(Path.Combine(app.PhysicalPath, "bin\\EPiServer.Community.dll"), CommunityVersions.StartVersion, CommunityVersions.EndVersion);
+            _selectSiteControl.ShouldListApplication = (app) => WebServerTreeView.MatchAssembly(Path.Combine(app.PhysicalPath, "bin\\EPiServer.Mail.Core.dll"), mailVersions.StartVersion, mailVersions.EndVersion) && WebServerTreeView.MatchAssembly(Path.Combine(app.PhysicalPath, "bin\\EPiServer.Community.dll"), communityVersions.StartVersion, communityVersions.EndVersion);
             // The site page is added before base.PreShow so it comes ahead of any pages the base
             // wizard adds.
             Pages.Add(_selectSiteControl);
