@@ -144,7 +144,7 @@ namespace EPiServer.Mail.Install
         {
             // The configSource attribute is copied first because hostNode is about to be replaced.
             // Re-appending it keeps the marker that SaveConfigSourceFiles looks for.
-            XmlAttribute abackup = ImportAttributeToXmlDocument(WebConfig, hostNode.Attributes[_configSource]);
+            XmlAttribute attributeBackup = ImportAttributeToXmlDocument(WebConfig, hostNode.Attributes[_configSource]);
 
             XmlDocument doc = new XmlDocument();
             // No external DTDs or entities are resolved while loading the file.
@@ -156,7 +156,7 @@ namespace EPiServer.Mail.Install
             XmlNode retNode = ReplaceChildNode(WebConfig, doc.DocumentElement, hostNode);
             // Append replaces a configSource attribute of the same name if the file's root already
             // has one.
-            retNode.Attributes.Append(abackup);
+            retNode.Attributes.Append(attributeBackup);
         }
 
         private void ReplaceAndSaveConfigSourceDocuments(string configSourceFile, XmlNode hostNode)
