@@ -205,7 +205,7 @@ namespace EPiServer.Mail.Install.Wizards
         {
             _sqlServerControl.DatabaseName = _helper.DatabaseName;
             _sqlServerControl.ProductLoginName = _helper.ProductDatabaseLoginName;
-            _dbUserControl.DatabaseUserName = this.AdminUserName;
+            _dbUserControl.DatabaseUserName = AdminUserName;
         }
 
         protected override void MakeValuesUnique()
